@@ -1,0 +1,11 @@
+namespace Api
+{
+   public class ChoiceWithCustomSetting : ChoiceSetting
+   {
+      public string CustomValue { get; set; } = string.Empty;
+
+      public ChoiceWithCustomSetting(string[] availableChoices) : base(availableChoices)
+      {
+      }
+   }
+}

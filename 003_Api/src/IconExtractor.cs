@@ -1,0 +1,127 @@
+using log4net;
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+
+namespace Api
+{
+    public static class IconExtractor
+    {
+        // Reference : https://web.archive.org/web/20210120145530/https://docs.gofiber.io/recipes/store-favicon-to-ico/
+
+        private static readonly ILog log = LogManager.GetLogger("IconExtractor");
+
+        /// <summary>
+        /// Returns null when the associated icon cannot be extracted; the error is logged.
+        /// </summary>
+        public static byte[] GetIconBytes(string filePath)
+        {
+            try
+            {
+                return GetIconBytes(System.Drawing.Icon.ExtractAssociatedIcon(filePath));
+            }
+            catch (Exception ex)
+            {
+                log.Error($"An error occurred while extracting icon of file [{filePath}]", ex);
+                return null;
+            }
+        }
+
+        public static bool SaveAsIco(System.Drawing.Icon icon, string icoFilePath)
+        {
+            using (var bitmapIcon = icon.ToBitmap())
+            {
+                return SaveAsIco(bitmapIcon, icoFilePath);
+            }
+        }
+
+        public static bool SaveAsIco(System.Drawing.Bitmap bitmap, string icoFilePath)
+        {
+            try
+            {
+                File.WriteAllBytes(icoFilePath, GetIconBytes(bitmap));
+                return File.Exists(icoFilePath);
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        private static byte[] GetIconBytes(System.Drawing.Icon icon)
+        {
+            using (var bitmapIcon = icon.ToBitmap())
+            {
+                return GetIconBytes(bitmapIcon);
+            }
+        }
+
+        /// <summary>
+        /// Builds a single-image ICO that wraps a PNG; the 6-byte header plus one 16-byte directory
+        /// entry gives the fixed data offset of 22.
+        /// </summary>
+        private static byte[] GetIconBytes(Bitmap bitmapIcon)
+        {
+            // Reference : https://web.archive.org/web/20210120145530/https://docs.gofiber.io/recipes/store-favicon-to-ico/
+            using (var memoryStream = new MemoryStream())
+            {
+                // 2-3 byte : must be `1` for ICO format
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(1);
+                memoryStream.WriteByte(0);
+
+                // 4-5 byte : number of images
+                memoryStream.WriteByte(1);
+                memoryStream.WriteByte(0);
+
+                // 6 byte : image width
+                memoryStream.WriteByte((byte)bitmapIcon.Width);
+
+                // 7 byte : image height
+                memoryStream.WriteByte((byte)bitmapIcon.Height);
+
+                // 8 byte : number of colors
+                memoryStream.WriteByte(0);
+
+                // 9 byte : reserved
+                memoryStream.WriteByte(0);
+
+                // 10-11 byte : color planes
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(0);
+
+                // 12-13 byte : bits per pixel
+                memoryStream.WriteByte(32);
+                memoryStream.WriteByte(0);
+
+                // 14-17 byte : image size (placeholder)
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(0);
+
+                // 18-21 byte : image offset
+                memoryStream.WriteByte(22);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(0);
+
+                // Save the image directly to the MemoryStream
+                bitmapIcon.Save(memoryStream, ImageFormat.Png);
+
+                // Update image size (14th position in the header)
+                long imageSize = memoryStream.Length - 22;
+                memoryStream.Seek(14, SeekOrigin.Begin);
+                // Only the low two bytes of the size are filled in, so the size is correct only
+                // for PNG data under 65536 bytes.
+                memoryStream.WriteByte((byte)(imageSize & 0xFF));
+                memoryStream.WriteByte((byte)((imageSize >> 8) & 0xFF));
+
+                // Return the entire ICO content as a byte array
+                return memoryStream.ToArray();
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Globalization;
+
+namespace Api
+{
+   public class PositiveIntegerSetting : TextSetting
+   {
+      public override bool IsValidValue(string value)
+      {
+         //Should be integer
+         if (!Int32.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int intValue))
+         {
+            return false;
+         }
+
+         //Should be positive
+         if (intValue < 0)
+         {
+            return false;
+         }
+
+         return true;
+      }
+   }
+}

@@ -1,0 +1,7 @@
+namespace Api.WebSocket.Messages
+{
+    public abstract class GenericMessage
+    {
+        public abstract MessageType Type { get; }
+    }
+}
