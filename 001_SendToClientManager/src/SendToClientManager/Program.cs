@@ -15,6 +15,7 @@ namespace SendToClientManager
         [STAThread]
         static void Main()
         {
+            log4net.Config.XmlConfigurator.ConfigureAndWatch(new FileInfo(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile));
             log.Info("Starting SendToClientManager.exe");
             // if the process is already running, abort starting a new one
             if (Utils.IsRunningInCurrentSession("SendToClientManager.exe"))

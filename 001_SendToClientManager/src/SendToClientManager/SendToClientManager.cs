@@ -180,8 +180,8 @@ namespace SendToClientManager
         /// </summary>
         internal static void RemoveHKCUKeys()
         {
-            Utils.RegDeleteKey(Registry.CurrentUser, @"\Software\Classes\*\shell", "SendToClient");
-            Utils.RegDeleteKey(Registry.CurrentUser, @"\Software\Classes\Directory\shell", "SendToClient");
+            Utils.RegDeleteKey(Registry.CurrentUser, @"Software\Classes\*\shell", "SendToClient");
+            Utils.RegDeleteKey(Registry.CurrentUser, @"Software\Classes\Directory\shell", "SendToClient");
         }
     }
 }

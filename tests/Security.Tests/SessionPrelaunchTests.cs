@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using SessionPrelaunch.Common;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// 005's public calls in this process, on the stand-in installation. Mono reads its machine
+    /// registry from MONO_REGISTRY_PATH, so it is set before the first registry read.
+    /// </summary>
+    public class SessionPrelaunchTests : IDisposable
+    {
+        static readonly ProductInstall install = new ProductInstall();
+        static readonly string settingsFile = Path.Combine(install.FilesPath, "sessionprelaunchsettings.ini");
+
+        static SessionPrelaunchTests()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(install.Dir, "registry"));
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => install.Dispose();
+        }
+
+        public void Dispose() => File.Delete(settingsFile);
+
+        static void WriteSettings(string text) => File.WriteAllText(settingsFile, text, Encoding.Unicode);
+
+        [Fact]
+        public void PrelaunchIsEnabledOnlyByGlobalEnabledYes()
+        {
+            Assert.False(SessionPrelaunchSettings.IsEnabled());
+            WriteSettings("[Global]\r\nEnabled = Yes\r\n");
+            Assert.False(SessionPrelaunchSettings.IsEnabled());
+            WriteSettings("[Global]\r\nEnabled = yes\r\n");
+            Assert.True(SessionPrelaunchSettings.IsEnabled());
+        }
+
+        [Fact]
+        public void MembersAreListedByKindAndOnceEach()
+        {
+            WriteSettings("[Global]\r\nEnabled = yes\r\n" +
+                "[dom\\Bob]\r\nType = user\r\nPrelaunchTime = 07:30\r\nAlwaysPrelaunch = yes\r\n" +
+                "[DOM\\Bob]\r\nType = user\r\nPrelaunchTime = 08:00\r\n" +
+                "[DOM\\Staff]\r\nType = group\r\nPrelaunchTime = 09:00\r\n" +
+                "[DOM\\Printer]\r\nType = device\r\nPrelaunchTime = 09:00\r\n");
+
+            Assert.Equal(new[] { "DOM\\Bob", "DOM\\Staff" }, SessionPrelaunchMember.GetAll().Select(m => m.ToString()));
+            Assert.Equal(new[] { "DOM\\Bob" }, SessionPrelaunchMember.GetAll(SessionPrelaunchSettings.GetMembersFilter.UserOnly).Select(m => m.DomainName));
+            var group = Assert.Single(SessionPrelaunchMember.GetAll(SessionPrelaunchSettings.GetMembersFilter.GroupOnly));
+            Assert.True(group.IsGroup);
+        }
+
+        [Fact]
+        public void AccountNamesAreFormattedAsCredentialTargets()
+        {
+            Assert.Equal("DOM\\Bob", SessionPrelaunchMember.GetFormattedDomainName("dom\\Bob"));
+            Assert.Equal(Environment.MachineName + "\\bob", SessionPrelaunchMember.GetFormattedDomainName("Bob"));
+            Assert.Equal(Environment.MachineName + "\\bob", SessionPrelaunchMember.GetFormattedDomainName(".", "Bob"));
+            Assert.Equal("DOM\\Bob", SessionPrelaunchMember.GetFormattedDomainName("dom", "Bob"));
+            Assert.Throws<ArgumentException>(() => SessionPrelaunchMember.GetFormattedDomainName(""));
+        }
+
+        [Fact]
+        public void PipeWordsAreCheckedExactly()
+        {
+            Assert.True(PipeStatus.IsValidStatus(PipeStatus.CredentialSaved));
+            Assert.False(PipeStatus.IsValidStatus("CredentialSaved"));
+            Assert.False(PipeStatus.IsValidStatus(null));
+            Assert.True(PipeCommand.IsValidCommand(PipeCommand.CreateCredential));
+            Assert.False(PipeCommand.IsValidCommand("createcredentials"));
+        }
+    }
+}
