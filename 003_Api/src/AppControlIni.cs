@@ -260,9 +260,6 @@ namespace Api
                     throw new Exception("Failed to parse 'AppControl.ini' file");
                 }
             }
-            // Callers also unescape after ParseFile, so a cmdline wrapped in more than one extra
-            // layer loses one layer per call.
-            UnescapeAllCmdLines();
         }
 
         /// <summary>
@@ -405,6 +402,7 @@ namespace Api
                         try { File.Delete(tempFilePath); } catch { }
                 }
             });
+            UnescapeAllCmdLines();
         }
 
         internal void PerformWriteOperation()
@@ -512,8 +510,8 @@ namespace Api
         }
 
         /// <summary>
-        /// Renumbers every line starting with "[App" to [App1], [App2], ... in file order, so
-        /// duplicate or gapped section names become unique and consecutive.
+        /// Renumbers every App section header to [App1], [App2], ... in file order, so duplicate or
+        /// gapped section names become unique and consecutive.
         /// </summary>
         internal static void PerformClean(string filePath)
         {
@@ -533,7 +531,7 @@ namespace Api
                     foreach (string line in System.IO.File.ReadAllLines(filePath))
                     {
                         string newline = line;
-                        if (newline.StartsWith("[App"))
+                        if (IsAppSectionHeader(newline))
                         {
                             newline = "[App" + index + "]";
                             index++;
@@ -550,6 +548,15 @@ namespace Api
                         try { File.Delete(tempFilePath); } catch { }
                 }
             });
+        }
+
+        /// <summary>
+        /// "[App]" or "[App" and a number "]"; other sections whose names start with App, such as
+        /// [AppControl_Data], are not App sections.
+        /// </summary>
+        private static bool IsAppSectionHeader(string line)
+        {
+            return System.Text.RegularExpressions.Regex.IsMatch(line, @"^\[App\d*\]");
         }
 
         internal bool RemoveEmptyAndFollowingSections()
@@ -659,10 +666,10 @@ namespace Api
 
                         foreach (string sLine in lines)
                         {
-                            if (sLine.StartsWith("[App"))
+                            if (IsAppSectionHeader(sLine))
                             {
                                 ii++;
-                                skip = false;
+                                header = false;
                                 movebefore = false;
                                 moveafter = false;
                             }

@@ -69,8 +69,7 @@ namespace Api
         }
 
         /// <summary>
-        /// Removes every AppN section with N above zero and saves through Write, which reapplies
-        /// only sections still in memory.
+        /// Removes every AppN section with N above zero and writes the file as it is in memory.
         /// </summary>
         public static void RemoveApps()
         {
@@ -89,7 +88,7 @@ namespace Api
                 appControlIni.Data.Sections.RemoveSection(sectionsToRemove.ElementAt(i));
             }
 
-            appControlIni.Write();
+            appControlIni.PerformWriteOperation();
         }
 
         /// <summary>

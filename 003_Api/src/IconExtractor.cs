@@ -114,10 +114,10 @@ namespace Api
                 // Update image size (14th position in the header)
                 long imageSize = memoryStream.Length - 22;
                 memoryStream.Seek(14, SeekOrigin.Begin);
-                // Only the low two bytes of the size are filled in, so the size is correct only
-                // for PNG data under 65536 bytes.
                 memoryStream.WriteByte((byte)(imageSize & 0xFF));
                 memoryStream.WriteByte((byte)((imageSize >> 8) & 0xFF));
+                memoryStream.WriteByte((byte)((imageSize >> 16) & 0xFF));
+                memoryStream.WriteByte((byte)((imageSize >> 24) & 0xFF));
 
                 // Return the entire ICO content as a byte array
                 return memoryStream.ToArray();

@@ -325,7 +325,7 @@ namespace Api
             var currentUser = System.Security.Principal.WindowsIdentity.GetCurrent().User;
             fileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(currentUser, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
             fileSecurity.SetAccessRule(new System.Security.AccessControl.FileSystemAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid, null), System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
-            File.SetAccessControl(GetSecureFileName(), fileSecurity);
+            new FileInfo(GetSecureFileName()).SetAccessControl(fileSecurity);
             using (StreamWriter writer = new StreamWriter(GetSecureFileName()))
             {
                 writer.WriteLine(key);
@@ -345,6 +345,29 @@ namespace Api
         public override string ToString()
         {
             return Name;
+        }
+
+        /// <summary>
+        /// A failure of a call to a server, with the message the server or the call gave.
+        /// </summary>
+        public class Exception : System.Exception
+        {
+            public Exception(string message) : base(message) { }
+
+            public class CannotContactServer : Exception
+            {
+                public CannotContactServer() : base("Cannot contact server") { }
+            }
+
+            public class UnspecifiedServerError : Exception
+            {
+                public UnspecifiedServerError() : base("Unspecified server error") { }
+            }
+
+            public class CannotProcessServerResponse : Exception
+            {
+                public CannotProcessServerResponse() : base("Cannot process server response") { }
+            }
         }
     }
 }

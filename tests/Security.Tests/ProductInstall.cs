@@ -17,6 +17,21 @@ namespace Security.Tests
     internal sealed class ProductInstall : IDisposable
     {
         public static readonly string RepoRoot = FindRepoRoot();
+
+        /// <summary>
+        /// The installation that this test process's own registry reads (HKLM through
+        /// MONO_REGISTRY_PATH, which Mono reads at the first registry access). Test classes that
+        /// call the parts in process touch it before anything else.
+        /// </summary>
+        public static readonly ProductInstall Machine = CreateMachine();
+
+        static ProductInstall CreateMachine()
+        {
+            var install = new ProductInstall();
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(install.Dir, "registry"));
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => install.Dispose();
+            return install;
+        }
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "security-" + Guid.NewGuid().ToString("N"));
 
         public ProductInstall()
@@ -74,11 +89,20 @@ namespace Security.Tests
             return null;
         }
 
-        /// <summary>Presses a key in a window, as its user would.</summary>
+        /// <summary>
+        /// Presses a key in a window, as its user would, until the window closes (a window just
+        /// mapped may not take keys yet).
+        /// </summary>
         public static void PressKey(string window, string key)
         {
-            Thread.Sleep(500);
-            Exec("xdotool", "key --window " + window + " " + key);
+            for (int i = 0; i < 10; i++)
+            {
+                Thread.Sleep(500);
+                Exec("xdotool", "key --window " + window + " " + key, false);
+                Thread.Sleep(1000);
+                if (Exec("xdotool", "search --name .", false).Split('\n').All(l => l.Trim() != window))
+                    return;
+            }
         }
 
         public static string Exec(string file, string arguments, bool check = true)

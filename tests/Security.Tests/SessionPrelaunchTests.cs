@@ -8,19 +8,12 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// 005's public calls in this process, on the stand-in installation. Mono reads its machine
-    /// registry from MONO_REGISTRY_PATH, so it is set before the first registry read.
+    /// 005's public calls in this process, on the stand-in installation.
     /// </summary>
     public class SessionPrelaunchTests : IDisposable
     {
-        static readonly ProductInstall install = new ProductInstall();
+        static readonly ProductInstall install = ProductInstall.Machine;
         static readonly string settingsFile = Path.Combine(install.FilesPath, "sessionprelaunchsettings.ini");
-
-        static SessionPrelaunchTests()
-        {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(install.Dir, "registry"));
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => install.Dispose();
-        }
 
         public void Dispose() => File.Delete(settingsFile);
 

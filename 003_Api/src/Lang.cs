@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using IniParser;
 using IniParser.Model;
 
-namespace folder
+namespace Api
 {
     /// <summary>
     /// A language found among the language files, keyed by ISO tag; CompareTo orders languages by
@@ -99,6 +99,9 @@ namespace folder
             }
             if (_langData == null)
             {
+                // English answers while the current language is looked up, as that reads
+                // AppControl.ini, whose errors are translated too.
+                _langData = _defaultData;
                 _langData = _getData(_getCurrentLang());
             }
 

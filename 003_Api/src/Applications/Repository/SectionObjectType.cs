@@ -1,0 +1,8 @@
+namespace Api.Applications.Repository
+{
+    public enum SectionObjectType
+    {
+        Application,
+        Folder,
+    }
+}
