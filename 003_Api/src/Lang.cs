@@ -34,7 +34,7 @@ namespace Api
             {
                 if (_langs == null)
                 {
-                    _langs = new Dictionary<string, Lang>();
+                    _langs = new Dictionary<string, Lang>(StringComparer.OrdinalIgnoreCase);
                     // Built once on first access and cached for the life of the process, so files
                     // added later are not seen.
                     var langs = Directory.GetFiles(Product.UserDesktopFilesPath, "lang*.ini", SearchOption.TopDirectoryOnly);
@@ -183,7 +183,7 @@ namespace Api
                 case "jp":
                     return "ja";
                 case "kr":
-                    return "uk"; // in fact, it's south korean
+                    return "ko";
                 // The "po" file holds "pt" and the "pt" file holds "pt-br", so the same code means
                 // different things on each side.
                 case "po":
@@ -201,7 +201,7 @@ namespace Api
 
         private static string GetMelvoVoCodeFor(string isoCode)
         {
-            switch (isoCode)
+            switch (isoCode.ToLowerInvariant())
             {
                 case "hy":
                     return "am";
@@ -215,7 +215,7 @@ namespace Api
                     return "gr";
                 case "ja":
                     return "jp";
-                case "uk": // in fact, it's south korean
+                case "ko":
                     return "kr";
                 case "pt":
                     return "po";
@@ -247,7 +247,8 @@ namespace Api
             }
 
             var parser = new FileIniDataParser();
-            return parser.ReadFile(langPath);
+            // UTF-8 unless the file starts with a byte order mark, such as UTF-16's.
+            return parser.ReadFile(langPath, System.Text.Encoding.UTF8);
         }
 
         public override string ToString()

@@ -42,6 +42,8 @@ namespace Security.Tests
         public string FilesPath => Path.Combine(Dir, "inst", "UserDesktop", "files");
         public string SessionFolder => Path.Combine(Dir, "wsession", "sendtoclient", "0");
         public string Home => Path.Combine(Dir, "home");
+        /// <summary>Where the Explorer view stand-in (stubs/native/user32.c) notes the view modes it is sent.</summary>
+        public string ShellViewLog => Path.Combine(Dir, "shellview.log");
         public string Client(string relativePath) => Path.Combine(Dir, "tsclient", relativePath);
 
         public string Server(string relativePath, string content = null)
@@ -54,7 +56,7 @@ namespace Security.Tests
         }
 
         /// <summary>Starts a program of the test's output folder with the installation as its machine.</summary>
-        public Process Start(string exeName, string arguments = "")
+        public Process Start(string exeName, string arguments = "", string culture = null)
         {
             var psi = new ProcessStartInfo(Path.Combine(RepoRoot, "stubs", "mono-run.sh"), Quote(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exeName)) + " " + arguments)
             {
@@ -63,6 +65,9 @@ namespace Security.Tests
             };
             psi.EnvironmentVariables["HOME"] = Home;
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "registry");
+            psi.EnvironmentVariables["SHELLVIEW_COMMAND_LOG"] = ShellViewLog;
+            if (culture != null)
+                psi.EnvironmentVariables["LANG"] = culture;
             return Process.Start(psi);
         }
 
@@ -93,13 +98,15 @@ namespace Security.Tests
         /// Presses a key in a window, as its user would, until the window closes (a window just
         /// mapped may not take keys yet).
         /// </summary>
-        public static void PressKey(string window, string key)
+        public static void PressKey(string window, string key, bool untilClosed = true)
         {
             for (int i = 0; i < 10; i++)
             {
                 Thread.Sleep(500);
                 Exec("xdotool", "key --window " + window + " " + key, false);
                 Thread.Sleep(1000);
+                if (!untilClosed)
+                    return;
                 if (Exec("xdotool", "search --name .", false).Split('\n').All(l => l.Trim() != window))
                     return;
             }
@@ -119,7 +126,14 @@ namespace Security.Tests
             }
         }
 
-        static string Quote(string s) => "'" + s.Replace("'", "'\\''") + "'";
+        /// <summary>Ends a program as Windows does at log-off, letting it save what it holds.</summary>
+        public static void Terminate(Process process)
+        {
+            Exec("kill", "-TERM " + process.Id, false);
+            Assert.True(process.WaitForExit(20000));
+        }
+
+        public static string Quote(string s) => "'" + s.Replace("'", "'\\''") + "'";
 
         static string FindRepoRoot()
         {
