@@ -25,7 +25,11 @@ for key in ralleto "digital river"; do
   printf '<values>\n<value name="installpath"\ntype="string">%s</value>\n</values>\n' "$inst" \
     > "$dir/registry/LocalMachine/software/$key/values.xml"
 done
-mkdir -p "$dir/home"
+mkdir -p "$dir/home/.mono"
+# Windows' advapi32.dll CryptoAPI for the programs run with this HOME: Mono's dllmap to the
+# stand-in that stubs/build-native.sh builds
+printf '<configuration>\n<dllmap dll="i:advapi32.dll" target="%s" os="!windows"/>\n</configuration>\n' \
+  "$repo/stubs/bin/libadvapi32.so" > "$dir/home/.mono/config"
 
 # C:\wsession\sendtoclient\<session 0> and the client's drives \\tsclient\C\Users\user\..., \\tsclient\WebFile
 mkdir -p "$dir/wsession/sendtoclient/0" "$dir/tsclient/C/Users/user/Desktop" "$dir/tsclient/C/Users/user/Documents" "$dir/tsclient/WebFile"

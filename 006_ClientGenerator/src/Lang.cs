@@ -108,7 +108,7 @@ namespace ClientGenerator
 
             try
             {
-                returned = new Helpers.AppControlIni(writable: false).Data["localisation"]["lang"];
+                returned = new Helpers.AppControlIni().Data["localisation"]["lang"];
                 // Strips "lang" and ".ini" to get the file code. Replace removes every occurrence,
                 // not just the prefix and suffix.
                 returned = returned.Replace("lang", "").Replace(".ini", "");
@@ -242,7 +242,12 @@ namespace ClientGenerator
                 _defaultData = _getData(_getDefaultLang());
 
             if (_langData == null)
+            {
+                // English answers while the current language is looked up, as that reads
+                // AppControl.ini, whose errors are translated too.
+                _langData = _defaultData;
                 _langData = _getData(_getCurrentLang());
+            }
 
             // Placeholder shown when neither language has the key, e.g. section "menu" and name
             // "exit" give "MENU-EXIT".

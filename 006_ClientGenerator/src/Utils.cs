@@ -6,6 +6,7 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using WebPortal.Common.Helpers;
+using Common.Types;
 using Microsoft.Win32;
 using IniParser;
 using IniParser.Model;
@@ -201,7 +202,7 @@ namespace ClientGenerator
                 try
                 {
                     if (File.Exists(Product.AppControlIniFilePath))
-                        return new Helpers.AppControlIni(writable: false).Data["Security"]["sessionname"];
+                        return new Helpers.AppControlIni().Data["Security"]["sessionname"];
                 }
                 catch { }
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
-using System.Windows;
+using System.Windows.Forms;
 
 namespace ClientGenerator.Helpers
 {
@@ -82,7 +82,7 @@ namespace ClientGenerator.Helpers
             }
             catch (Exception ex)
             {
-                MessageBox.Show(Lang.Translate("V19", "DecryptionError").Replace("%ERROR%", ex.Message), Lang.Translate("setup", "m1"),MessageBoxButton.OK,MessageBoxImage.Hand);
+                MessageBox.Show(Lang.Translate("V19", "DecryptionError").Replace("%ERROR%", ex.Message), Lang.Translate("setup", "m1"),MessageBoxButtons.OK,MessageBoxIcon.Hand);
                 return string.Empty;
             }
             finally
