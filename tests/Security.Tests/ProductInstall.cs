@@ -54,12 +54,14 @@ namespace Security.Tests
         }
 
         /// <summary>Starts a program of the test's output folder with the installation as its machine.</summary>
-        public Process Start(string exeName, string arguments = "")
+        public Process Start(string exeName, string arguments = "", bool redirect = false)
         {
             var psi = new ProcessStartInfo(Path.Combine(RepoRoot, "stubs", "mono-run.sh"), Quote(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exeName)) + " " + arguments)
             {
                 UseShellExecute = false,
                 WorkingDirectory = Dir,
+                RedirectStandardOutput = redirect,
+                RedirectStandardError = redirect,
             };
             psi.EnvironmentVariables["HOME"] = Home;
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "registry");
