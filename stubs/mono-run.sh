@@ -25,7 +25,8 @@ for src in "$stubs"/native/*.c; do
   dll=$(basename "$src" .c)
   lib="$hostdir/lib$dll.so"
   if [ ! "$lib" -nt "$src" ]; then
-    gcc -shared -fPIC -O2 -o "$lib.$$" "$src" && mv -f "$lib.$$" "$lib"
+    # a line "link: ..." in the source names the libraries it needs
+    gcc -shared -fPIC -O2 -o "$lib.$$" "$src" $(sed -n 's/^.*link: *//p' "$src") && mv -f "$lib.$$" "$lib"
   fi
   maps="$maps	<dllmap dll=\"i:$dll.dll\" target=\"$lib\" os=\"!windows\"/>\n"
 done
