@@ -34,3 +34,33 @@ cd "$dir"
 ln -sfn wsession/sendtoclient 'C:\wsession\sendtoclient'
 ln -sfn tsclient '\\tsclient\'
 for p in C/Users/user/Desktop C/Users/user/Documents WebFile; do ln -sfn "tsclient/$p" "\\\\tsclient\\${p//\//\\}"; done
+
+# --wine: the same installation for the web portal under Wine, in the prefix DIR/wine: the registry
+# values under HKLM\SOFTWARE\RalleTo (install path, the portal's public and local ports, the local
+# API service's port), the web root and the client web server's headers, and the admin tool.
+[ "${2:-}" = "--wine" ] || exit 0
+export WINEPREFIX="$dir/wine" WINEDEBUG=-all
+mkdir -p "$inst/Clients/webserver" "$inst/Clients/www/software/html5"
+for d in ConnectionClient download5 print5 prints RemoteAppClient templates; do mkdir -p "$inst/Clients/www/$d"; done
+printf 'W.lang = "as_browser";\n' > "$inst/Clients/www/software/html5/settings.js"
+printf 'X-Content-Type-Options=nosniff\n' > "$inst/Clients/webserver/headers.bin"
+x86_64-w64-mingw32-gcc -O2 -o "$files/AdminTool.exe" "$repo/stubs/win/AdminTool.c"
+winpath="Z:${inst//\//\\\\}"
+cat > "$dir/install.reg" <<REG
+REGEDIT4
+
+[HKEY_LOCAL_MACHINE\\SOFTWARE\\RalleTo]
+"installpath"="$winpath"
+
+[HKEY_LOCAL_MACHINE\\SOFTWARE\\Digital River]
+"installpath"="$winpath"
+
+[HKEY_LOCAL_MACHINE\\SOFTWARE\\RalleTo\\JWTS]
+"portwebportal"=dword:$(printf %08x "${WEBPORTAL_PORT:-8080}")
+"portwebportallocal"=dword:$(printf %08x "${WEBPORTAL_LOCAL_PORT:-8081}")
+"portsvce"=dword:$(printf %08x "${API_PORT:-19955}")
+REG
+# no Mono or Gecko installer for Wine: the portal brings its own runtime
+WINEDLLOVERRIDES="mscoree,mshtml=" wineboot -i >/dev/null 2>&1
+wine regedit /S "$dir/install.reg" >/dev/null 2>&1
+wineserver -w

@@ -28,6 +28,21 @@ namespace Api
             }
         }
 
+        /// <summary>
+        /// Saves the icon of an executable as &lt;name&gt;.ico among the applications' icons of the web
+        /// root (software\html5\imgs\topmenu), where the web portal shows them.
+        /// </summary>
+        public static bool Extract(string exeFilePath)
+        {
+            var iconBytes = GetIconBytes(exeFilePath);
+            if (iconBytes == null)
+                return false;
+            var iconsPath = Path.Combine(Product.WebRootPath, @"software\html5\imgs\topmenu");
+            Directory.CreateDirectory(iconsPath);
+            File.WriteAllBytes(Path.Combine(iconsPath, Path.GetFileNameWithoutExtension(exeFilePath) + ".ico"), iconBytes);
+            return true;
+        }
+
         public static bool SaveAsIco(System.Drawing.Icon icon, string icoFilePath)
         {
             using (var bitmapIcon = icon.ToBitmap())

@@ -47,6 +47,14 @@ namespace Api
 
         internal static int ApiPort => (int)RegRead(JwtsRegistryKey, "portsvce", 19955);
 
+        /// <summary>The web portal's port for browsers, and its port for this machine's own programs.</summary>
+        internal static int WebPortalPublicPort => (int)RegRead(JwtsRegistryKey, "portwebportal", 8080);
+
+        internal static int WebPortalLocalPort => (int)RegRead(JwtsRegistryKey, "portwebportallocal", 8081);
+
+        /// <summary>The Remote Work edition, which the web portal does not support.</summary>
+        internal static bool IsRemoteWork() => Name == "RemoteWork";
+
         internal static int RdpPort => (int)RegRead(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Terminal Server\WinStations\RDP-Tcp", "PortNumber", 3389);
 
         internal static string ProductVersion => (string)RegRead(JwtsRegistryKey, "version", string.Empty);

@@ -19,6 +19,7 @@ using Microsoft.Extensions.Options;
 using SessionPrelaunch.Common;
 using WebPortal;
 using WebPortal.Common.Helpers;
+using Product = Api.Product;
 using WebPortal.Common.Models;
 using WebPortal.Filters;
 using WebPortal.Helpers;
@@ -76,7 +77,7 @@ internal class Program
             builder.Logging.AddLog4Net("log4net.config");
 
             log.Info("========================================");
-            log.Info($"Starting {Product.Name} Web Portal, Version {Product.Version}");
+            log.Info($"Starting {Product.Name} Web Portal, Version {Product.ProductVersion}");
             log.Info($"Environment: {builder.Environment.EnvironmentName}");
             log.Info($"Remote Access WebRootPath: {Product.WebRootPath}");
 
@@ -443,6 +444,10 @@ internal class Program
 
             var app = builder.Build();
 
+            // Custom middleware for response headers, first so that every response carries them,
+            // static files and the early answers below included
+            app.UseMiddleware<CustomHeadersMiddleware>();
+
             // Block legacy hb.exe endpoints, except GET and POST requests on /cgi-bin/hb.exe.
             app.Use(async (context, next) =>
             {
@@ -590,9 +595,6 @@ internal class Program
 
             // Custom middleware to remove returnUrl from cookie authentication
             app.UseMiddleware<RemoveReturnUrlMiddleware>();
-
-            // Custom middleware for response headers
-            app.UseMiddleware<CustomHeadersMiddleware>();
 
             // Map Razor Pages for functional pages
             app.MapRazorPages();

@@ -17,7 +17,9 @@ using WebPortal.Common;
 using WebPortal.Common.Authentication;
 using WebPortal.Common.Cache;
 using WebPortal.Common.Helpers;
-using WebPortal.Common.Langs;
+using Lang = Api.Lang;
+using AppControlIni = Api.AppControlIni;
+using JsSettings = Api.SettingsJs;
 using WebPortal.Common.Models;
 using WebPortal.Common.Settings;
 using WebPortal.Helpers;
@@ -224,7 +226,7 @@ namespace WebPortal.Controllers
 
                 bool isAdmin = false;
                 bool isPasswordExpired = false;
-                bool isValid = isDevMode || CredentialHelper.ValidateCredentials(authenticatedUser, ref isAdmin, ref isPasswordExpired);
+                bool isValid = isDevMode || CredentialHelper.ValidateCredentials(authenticatedUser, out isAdmin, out isPasswordExpired);
 
                 authenticatedUser.IsAdmin = isAdmin;
                 authenticatedUser.IsPasswordExpired = isPasswordExpired;
@@ -334,7 +336,7 @@ namespace WebPortal.Controllers
                 UserContext.Save(HttpContext, authenticatedUser);
 
                 int nbDays = 0;
-                if (PasswordExpirationHelper.DisplayPasswordExpirationAlert(authenticatedUser.Domain, authenticatedUser.Username, ref nbDays) || authenticatedUser.IsPasswordExpired)
+                if (PasswordExpirationHelper.DisplayPasswordExpirationAlert(authenticatedUser.Domain, authenticatedUser.Username, out nbDays) || authenticatedUser.IsPasswordExpired)
                 {
                     if (nbDays > 0)
                     {

@@ -10,7 +10,10 @@ using System.Net;
 using WebPortal;
 using WebPortal.Common.Extensions;
 using WebPortal.Common.Helpers;
-using WebPortal.Common.Langs;
+using Product = Api.Product;
+using AppControlIni = Api.AppControlIni;
+using IconExtractor = Api.IconExtractor;
+using Lang = Api.Lang;
 using WebPortal.Common.Models;
 using WebPortal.Common.Settings;
 using WebPortal.Common.Settings.Enums;
@@ -273,7 +276,7 @@ namespace WebPortal.Controllers
                 }
 
                 // Retrieve the authenticated user from the context
-                if (!UserContext.TryGetAuthenticatedUser(HttpContext, withPasswordEncryption: true, out var authenticatedUser))
+                if (!UserContext.TryGetAuthenticatedUser(HttpContext, isSignedIn: true, out var authenticatedUser))
                 {
                     logger.LogError("Failed to retrieve authenticated user from context");
                     return BadRequest(Lang.Translate("V19", "AuthenticatedUserNotFound"));
@@ -721,7 +724,7 @@ namespace WebPortal.Controllers
             authenticatedUser = null;
 
             // Retreive the stored user
-            if (!UserContext.TryGetAuthenticatedUser(HttpContext, withPasswordEncryption: true, out authenticatedUser))
+            if (!UserContext.TryGetAuthenticatedUser(HttpContext, isSignedIn: true, out authenticatedUser))
             {
                 logger.LogError("Failed to retieve authenticated user from context");
                 return RedirectToAction("Error", "Home", new { errorCode = (int)ErrorCode.THE_AUTHENTICATED_USER_COULD_NOT_BE_RETRIEVED_PLEASE_AUTHENTICATE_YOUSELF_AGAIN });
@@ -951,7 +954,7 @@ namespace WebPortal.Controllers
             // step below throws.
             string serverUrl = $"{Request.Scheme}://{Request.Host}",
                 hostname = Request.Host.ToString();
-            int port = Product.RDPPort;
+            int port = Product.RdpPort;
 
             // The hostname used in the zero touch ini may have to be translated to the local hostname (if it is a reverse-proxied hostname)
             bool isUsingReverseProxiedHostname = false;
@@ -969,7 +972,7 @@ namespace WebPortal.Controllers
 
                     serverUrl = settings.DevTargetServerUrl;
                     hostname = settings.DevTargetServerHostname;
-                    // Development uses a fixed port of 3389 rather than Product.RDPPort.
+                    // Development uses a fixed port of 3389 rather than Product.RdpPort.
                     port = 3389;
                 }
                 else

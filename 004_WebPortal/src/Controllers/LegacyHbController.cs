@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using WebPortal.Common.Helpers;
+using AppControlIni = Api.AppControlIni;
 using WebPortal.Common.Settings;
 using WebPortal.Filters;
 using WebPortal.Services;

@@ -115,7 +115,7 @@ namespace WebPortal.Controllers
                     }
                 }
 
-                var credentialTarget = localServer.GetFormattedDomainName(username);
+                var credentialTarget = SessionPrelaunchMember.GetFormattedDomainName(localServer, username);
                 logger.LogDebug($"Attempting to read Windows credentials for target {credentialTarget}...");
                 // The stored Windows credential is read only when the password claim gave no
                 // value. If neither source gives one, Password stays null and ValidateCredentials

@@ -7,6 +7,7 @@ using WebPortal.Common;
 using WebPortal.Common.Authentication.Providers.Qr;
 using WebPortal.Common.Cache;
 using WebPortal.Common.Helpers;
+using AppControlIni = Api.AppControlIni;
 using WebPortal.Common.Settings;
 using WebPortal.Filters;
 using WebPortal.Helpers;

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using WebPortal.Common.Helpers;
+using Product = Api.Product;
 
 namespace WebPortal.Filters {
     /// <summary>

@@ -8,6 +8,8 @@ using Microsoft.Extensions.Logging;
 using WebPortal.Common.Settings;
 using WebPortal.Common.Models;
 using WebPortal.Common.Helpers;
+using Product = Api.Product;
+using IniFileParser = Api.AppControlIni;
 
 namespace WebPortal.Helpers
 {

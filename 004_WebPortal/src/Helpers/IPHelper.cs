@@ -19,7 +19,7 @@ namespace WebPortal.Helpers
         /// non-blank X-Forwarded-For whose last entry does not parse keeps the socket address, and
         /// X-Real-IP is then not tried.
         /// </summary>
-        internal static IPAddress GetOriginIPAddress(HttpContext context)
+        internal static IPAddress GetOriginIPAddress(this HttpContext context)
         {
             IPAddress remoteIpAddr = context.Connection.RemoteIpAddress;
             log.Debug($"Remote IP: {remoteIpAddr}");

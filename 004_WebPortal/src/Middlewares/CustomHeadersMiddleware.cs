@@ -1,4 +1,4 @@
-using Product = WebPortal.Common.Helpers.Product;
+using Product = Api.Product;
 
 namespace WebPortal.Middlewares
 {

@@ -2,6 +2,7 @@ using System.Text.Json;
 using log4net;
 
 using WebPortal.Common.Helpers;
+using Product = Api.Product;
 using WebPortal.Common.Models;
 
 namespace WebPortal.Services
@@ -14,7 +15,7 @@ namespace WebPortal.Services
     {
         private readonly HttpClient _httpClient;
         private static readonly ILog log = LogManager.GetLogger("LocalApiService");
-        private static readonly string BaseUrl = $"http://127.0.0.1:{Product.PortSvce}";
+        private static readonly string BaseUrl = $"http://127.0.0.1:{Product.ApiPort}";
 
         public LocalApiService(HttpClient httpClient)
         {

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using Product = WebPortal.Common.Helpers.Product;
+using Product = Api.Product;
 using WebPortal.Common.Helpers;
 
 namespace WebPortal.Services

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using WebPortal.Common.Helpers;
 using WebPortal.Common.Models;
-using Langs = WebPortal.Common.Langs;
+using Langs = Api;
+using JsSettings = Api.SettingsJs;
 
 namespace WebPortal.ViewModels
 {
