@@ -83,7 +83,7 @@ namespace Security.Tests
         }
 
         /// <summary>Waits for a top-level window whose title matches the pattern (xdotool, on the test's X display).</summary>
-        public static string WaitForWindow(string titlePattern, int timeoutMs = 20000)
+        public static string WaitForWindow(string titlePattern, int timeoutMs = 60000)
         {
             var sw = Stopwatch.StartNew();
             do

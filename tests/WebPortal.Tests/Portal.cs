@@ -33,6 +33,8 @@ namespace WebPortal.Tests
             var psi = new ProcessStartInfo("wine", "WebPortal.exe") { WorkingDirectory = PortalPath, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (var (name, value) in WineEnvironment)
                 psi.Environment[name] = value;
+            // Wine opens no window, so none is in the way of the Mono tests' window searches.
+            psi.Environment.Remove("DISPLAY");
             wine = Process.Start(psi);
             wine.OutputDataReceived += (s, e) => { };
             wine.ErrorDataReceived += (s, e) => { };
@@ -66,6 +68,7 @@ namespace WebPortal.Tests
             var psi = new ProcessStartInfo(command[0], command.Skip(1)) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (var (name, value) in environment)
                 psi.Environment[name] = value;
+            psi.Environment.Remove("DISPLAY");
             using var p = Process.Start(psi);
             var error = p.StandardError.ReadToEndAsync();
             var output = p.StandardOutput.ReadToEnd();
