@@ -15,6 +15,7 @@ inst="$dir/inst"
 files="$inst/UserDesktop/files"
 mkdir -p "$files/applications/7zip"
 cp "$repo/003_Api/data/AppControl.ini" "$files/AppControl.ini"
+cp "$repo/003_Api/data/languk.ini" "$files/languk.ini"
 cp "$repo/stubs/7z.exe" "$files/applications/7zip/7z.exe"
 # <installpath>\UserDesktop\files\... as one name beside the real tree
 (cd "$inst" && find UserDesktop -mindepth 1 | while read -r p; do ln -sfn "$p" "${p//\//\\}"; done)

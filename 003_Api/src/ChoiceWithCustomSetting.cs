@@ -6,6 +6,7 @@ namespace Api
 
       public ChoiceWithCustomSetting(string[] availableChoices) : base(availableChoices)
       {
+         ObjType = (int)Common.Enums.SettingType.ChoiceWithCustom;
       }
    }
 }

@@ -5,6 +5,11 @@ namespace Api
 {
    public class HexadecimalColorCodeSetting : TextSetting
    {
+      public HexadecimalColorCodeSetting()
+      {
+         ObjType = (int)Common.Enums.SettingType.HexadecimalColorCode;
+      }
+
       public override bool IsValidValue(string value)
       {
          //Should be like "0x" then 6 characters

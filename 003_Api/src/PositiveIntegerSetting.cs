@@ -5,6 +5,11 @@ namespace Api
 {
    public class PositiveIntegerSetting : TextSetting
    {
+      public PositiveIntegerSetting()
+      {
+         ObjType = (int)Common.Enums.SettingType.PositiveInteger;
+      }
+
       public override bool IsValidValue(string value)
       {
          //Should be integer

@@ -96,7 +96,14 @@ namespace Api
                 foreach (var sid in new[] { WellKnownSidType.BuiltinAdministratorsSid, WellKnownSidType.LocalSystemSid })
                     security.AddAccessRule(new RegistryAccessRule(new SecurityIdentifier(sid, null), RegistryRights.FullControl,
                         InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow));
-                key.SetAccessControl(security);
+                try
+                {
+                    key.SetAccessControl(security);
+                }
+                catch (System.PlatformNotSupportedException)
+                {
+                    // A registry without Windows ACLs (Mono keeps it in files) leaves the key as it is.
+                }
             }
         }
     }

@@ -94,13 +94,15 @@ namespace Api
                 Exception ex = null;
                 try
                 {
-                    // A successful reply is the JSON literal true. False or a non-boolean body
-                    // falls to the catch, which then tries the Error and Exception shapes in turn.
+                    // A successful reply is the JSON literal true and false is an unspecified
+                    // error. A non-boolean body falls to the catch, which then tries the Error and
+                    // Exception shapes in turn.
                     if (!JsonConvert.DeserializeObject<bool>(response))
                     {
                         throw new Exception.UnspecifiedServerError();
                     }
                 }
+                catch (Exception.UnspecifiedServerError) { throw; }
                 catch
                 {
                     try
@@ -313,19 +315,26 @@ namespace Api
             // The file is created empty first so its ACL can be set before the key is written into
             // it.
             File.CreateText(GetSecureFileName()).Close();
-            var fileSecurity = new FileInfo(GetSecureFileName()).GetAccessControl();
-            // Drops inherited rules and keeps none, then removes explicit ones, so only the
-            // current user and Administrators end up with access.
-            fileSecurity.SetAccessRuleProtection(true, false);
-            var rules = fileSecurity.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount));
-            foreach (System.Security.AccessControl.FileSystemAccessRule rule in rules)
+            try
             {
-                fileSecurity.RemoveAccessRule(rule);
+                var fileSecurity = new FileInfo(GetSecureFileName()).GetAccessControl();
+                // Drops inherited rules and keeps none, then removes explicit ones, so only the
+                // current user and Administrators end up with access.
+                fileSecurity.SetAccessRuleProtection(true, false);
+                var rules = fileSecurity.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount));
+                foreach (System.Security.AccessControl.FileSystemAccessRule rule in rules)
+                {
+                    fileSecurity.RemoveAccessRule(rule);
+                }
+                var currentUser = System.Security.Principal.WindowsIdentity.GetCurrent().User;
+                fileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(currentUser, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+                fileSecurity.SetAccessRule(new System.Security.AccessControl.FileSystemAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid, null), System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+                new FileInfo(GetSecureFileName()).SetAccessControl(fileSecurity);
             }
-            var currentUser = System.Security.Principal.WindowsIdentity.GetCurrent().User;
-            fileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(currentUser, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
-            fileSecurity.SetAccessRule(new System.Security.AccessControl.FileSystemAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid, null), System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
-            new FileInfo(GetSecureFileName()).SetAccessControl(fileSecurity);
+            catch (PlatformNotSupportedException)
+            {
+                // A host without Windows file ACLs (Mono) leaves the file with its own permissions.
+            }
             using (StreamWriter writer = new StreamWriter(GetSecureFileName()))
             {
                 writer.WriteLine(key);

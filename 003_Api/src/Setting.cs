@@ -837,6 +837,12 @@ namespace Api
             {
                 case (int)Common.Enums.SettingType.Choice:
                     return JsonConvert.DeserializeObject<ChoiceSetting>(jo.ToString(), SpecifiedSubclassConversion);
+                case (int)Common.Enums.SettingType.ChoiceWithCustom:
+                    return JsonConvert.DeserializeObject<ChoiceWithCustomSetting>(jo.ToString(), SpecifiedSubclassConversion);
+                case (int)Common.Enums.SettingType.HexadecimalColorCode:
+                    return JsonConvert.DeserializeObject<HexadecimalColorCodeSetting>(jo.ToString(), SpecifiedSubclassConversion);
+                case (int)Common.Enums.SettingType.PositiveInteger:
+                    return JsonConvert.DeserializeObject<PositiveIntegerSetting>(jo.ToString(), SpecifiedSubclassConversion);
                 case (int)Common.Enums.SettingType.Text:
                     return JsonConvert.DeserializeObject<TextSetting>(jo.ToString(), SpecifiedSubclassConversion);
                 default:

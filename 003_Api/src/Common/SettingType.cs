@@ -8,5 +8,8 @@ namespace Common.Enums
     {
         Text,
         Choice,
+        ChoiceWithCustom,
+        HexadecimalColorCode,
+        PositiveInteger,
     }
 }

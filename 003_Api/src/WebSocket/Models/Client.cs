@@ -283,6 +283,7 @@ namespace Api.WebSocket.Models
          {
             if (disposing)
             {
+               _sendCancellationTokenSource.Cancel();
                if (_socket != null) 
                { 
                   _socket.Dispose();
