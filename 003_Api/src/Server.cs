@@ -94,13 +94,15 @@ namespace Api
                 Exception ex = null;
                 try
                 {
-                    // A successful reply is the JSON literal true. False or a non-boolean body
-                    // falls to the catch, which then tries the Error and Exception shapes in turn.
+                    // A successful reply is the JSON literal true and false is an unspecified
+                    // error. A non-boolean body falls to the catch, which then tries the Error and
+                    // Exception shapes in turn.
                     if (!JsonConvert.DeserializeObject<bool>(response))
                     {
                         throw new Exception.UnspecifiedServerError();
                     }
                 }
+                catch (Exception.UnspecifiedServerError) { throw; }
                 catch
                 {
                     try
