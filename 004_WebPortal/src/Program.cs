@@ -612,8 +612,10 @@ internal class Program
 
             app.UseStatusCodePages(async context =>
             {
-                // Skip redirect for health check endpoints    
-                if (context.HttpContext.Request.Path.Equals("/healthz", StringComparison.OrdinalIgnoreCase))
+                // Skip redirect for machine callers: the health check, and the RemoteApp
+                // configuration that other portals post
+                if (context.HttpContext.Request.Path.Equals("/healthz", StringComparison.OrdinalIgnoreCase)
+                    || context.HttpContext.Request.Path.Equals("/RemoteApp", StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }

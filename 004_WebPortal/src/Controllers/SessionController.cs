@@ -576,8 +576,8 @@ namespace WebPortal.Controllers
                 return View(viewModel);
             }
 
-            // The QR code encodes the ssid as a query value named ssid.
-            var url = webPortalUrlService.BuildPublicActionUrl("ShareFile", "Session", new { ssid });
+            // The QR code encodes the ssid as the secureSessionId that the ShareFile page reads.
+            var url = webPortalUrlService.BuildPublicActionUrl("ShareFile", "Session", new { secureSessionId = ssid });
 
             if (string.IsNullOrEmpty(url))
             {
@@ -597,7 +597,7 @@ namespace WebPortal.Controllers
 
             logger.LogInformation("Generating QR code for session {SessionId}", sessionId);
             var qrCodeImageBytes = QrCodeProvider.GetQrCodeImage(url, 10);
-            var base64Image = Encoding.Unicode.GetString(qrCodeImageBytes);
+            var base64Image = Convert.ToBase64String(qrCodeImageBytes);
             viewModel.QrCode = $"data:{QrCodeProvider.GetMimeType()};base64,{base64Image}";
             viewModel.UploadUrl = url;
 
