@@ -26,6 +26,11 @@ for key in ralleto "digital river"; do
     > "$dir/registry/LocalMachine/software/$key/values.xml"
 done
 mkdir -p "$dir/home"
+# JWTS portsvce: the local API service's port (stubs/LocalApiService listens on it)
+mkdir -p "$dir/registry/LocalMachine/software/ralleto/jwts"
+printf '<values>\n<value name="portsvce"\ntype="int">%s</value>\n</values>\n' "${API_PORT:-19955}" > "$dir/registry/LocalMachine/software/ralleto/jwts/values.xml"
+# server.key: this server's key, which the product makes at first use with a Windows file ACL (Mono has none)
+head -c 24 /dev/urandom | base64 | tr -d '+/=' > "$inst/server.key"
 
 # C:\wsession\sendtoclient\<session 0> and the client's drives \\tsclient\C\Users\user\..., \\tsclient\WebFile
 mkdir -p "$dir/wsession/sendtoclient/0" "$dir/tsclient/C/Users/user/Desktop" "$dir/tsclient/C/Users/user/Documents" "$dir/tsclient/WebFile"

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
-using System.Security.Cryptography;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Api;
@@ -25,7 +24,9 @@ namespace Security.Tests
     /// <summary>
     /// Settings, the farm server, signed messages and the encrypted WebSocket through Api's classes,
     /// on the stand-in installation. The local API service and the client web server are other
-    /// programs of the product: each test stands in for them with a listener on 127.0.0.1.
+    /// programs of the product: the local API service's stand-in (stubs/LocalApiService) runs on the
+    /// installation; a listener on 127.0.0.1 stands in for the client web server and for answers
+    /// the service does not give.
     /// </summary>
     public class SettingsAndServerTests
     {
@@ -34,13 +35,6 @@ namespace Security.Tests
         static string Files => install.FilesPath;
         const string RalleTo = @"HKEY_LOCAL_MACHINE\SOFTWARE\RalleTo";
         const string Jwts = RalleTo + @"\JWTS";
-
-        static SettingsAndServerTests()
-        {
-            // The installation's server key: Server makes a missing one with a Windows file ACL,
-            // which Mono lacks.
-            File.WriteAllText(Path.Combine(Inst, "server.key"), "TestServerKey0123456789abcdefgh\r\n");
-        }
 
         static int FreePort()
         {
@@ -218,7 +212,7 @@ namespace Security.Tests
             Registry.SetValue(Jwts, "version", "9.1");
 
             // A missing server.key is made with a Windows file ACL, which Mono lacks: here the
-            // installation's key file is given (see the class's constructor).
+            // installation's key file is given (stubs/install-product.sh makes it).
             var local = Server.Local;
 
             Assert.Equal(new object[] { "local", "127.0.0.1", 19999, 3389, 8080, 8443, "9.1", typeof(Server).Assembly.GetName().Version.ToString() },
@@ -232,34 +226,62 @@ namespace Security.Tests
             Assert.Equal(new[] { false, false, false }, new[] { "127.0.0.255", "10.0.0.1", null }.Select(h => new Server { Hostname = h }.IsHostnameLocalhost));
         }
 
+        /// <summary>
+        /// Starts the local API service's stand-in (stubs/LocalApiService) on the installation, on a
+        /// free port that the registry gives as the API port (flushed: Mono writes registry changes
+        /// to its files only seconds later).
+        /// </summary>
+        static Process StartLocalApiService()
+        {
+            using (var jwts = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\RalleTo\JWTS"))
+            {
+                jwts.SetValue("portsvce", FreePort(), RegistryValueKind.DWord);
+                jwts.Flush();
+            }
+            var service = install.Start("LocalApiService.exe", redirect: true);
+            Assert.StartsWith("LocalApiService listening", service.StandardOutput.ReadLine());
+            return service;
+        }
+
         [Fact]
         public void ApplicationsAreSignedAndPostedToTheLocalApiServiceAndEachOutcomeReachesTheCaller()
         {
             File.WriteAllText(Path.Combine(Files, "AppControl.ini"), "[Security]\r\nnoweb4admin=yes\r\n[App6]\r\nappname=Notepad\r\npath=C:\\notepad.exe\r\n", Encoding.Unicode);
             var apps = ApplicationIni.GetApps();
-            var apiPort = FreePort();
-            Registry.SetValue(Jwts, "portsvce", apiPort, RegistryValueKind.DWord);
+            var keyFile = Path.Combine(Inst, "server.key");
+            var key = File.ReadAllText(keyFile);
+            var service = StartLocalApiService();
             var local = Server.Local;
-
-            using (var service = new Listener(apiPort) { Answer = "true" })
+            try
             {
                 local.ApplyApplicationsAsync(apps).Wait();
-                var request = service.Next();
-                Assert.Equal(new[] { "POST", "/api/server/local/applications" }, request.Take(2));
-                var sent = JsonConvert.DeserializeObject<SignedMessage>(request[2]);
-                Assert.True(sent.IsSignatureValid(local));
-                Assert.Equal("Notepad", JsonConvert.DeserializeObject<List<ApplicationIni>>(sent.Message).Single().appname);
+                var kept = JsonConvert.DeserializeObject<List<ApplicationIni>>(File.ReadAllText(Path.Combine(Inst, "applications.local.json")));
+                Assert.Equal("Notepad", kept.Single().appname);
 
+                // Signed with another key than the service's: its error message reaches the caller.
+                File.WriteAllText(keyFile, "another key\r\n");
+                var refused = Assert.ThrowsAny<Server.Exception>(() => local.ApplyApplicationsAsync(apps).GetAwaiter().GetResult());
+                Assert.Equal(new object[] { typeof(Server.Exception), "The signature of the message is not valid" }, new object[] { refused.GetType(), refused.Message });
+            }
+            finally
+            {
+                File.WriteAllText(keyFile, key);
+                ProductInstall.Terminate(service);
+            }
+            Assert.IsType<Server.Exception.CannotContactServer>(Assert.ThrowsAny<Server.Exception>(() => local.ApplyApplicationsAsync(apps).GetAwaiter().GetResult()));
+
+            // Answers the service does not give.
+            local.ApiPort = FreePort();
+            using (var other = new Listener(local.ApiPort))
+            {
                 System.Exception Outcome(string answer)
                 {
-                    service.Answer = answer;
+                    other.Answer = answer;
                     return Assert.ThrowsAny<Server.Exception>(() => local.ApplyApplicationsAsync(apps).GetAwaiter().GetResult());
                 }
-                Assert.Equal("No such server", Assert.IsType<Server.Exception>(Outcome("{\"Message\":\"No such server\"}")).Message);
                 Assert.IsType<Server.Exception.UnspecifiedServerError>(Outcome("false"));
                 Assert.IsType<Server.Exception.CannotProcessServerResponse>(Outcome("<html>"));
             }
-            Assert.IsType<Server.Exception.CannotContactServer>(Assert.ThrowsAny<Server.Exception>(() => local.ApplyApplicationsAsync(apps).GetAwaiter().GetResult()));
         }
 
         [Fact]
@@ -281,96 +303,63 @@ namespace Security.Tests
             Assert.True(message.IsSignatureValid(server, 600));
         }
 
-        /// <summary>
-        /// The server's end of a WebSocket, as the local API service accepts it. Mono's HttpListener
-        /// accepts no WebSocket (AcceptWebSocketAsync is not implemented there), so the upgrade is
-        /// answered here and the socket made with Mono's WebSocket.CreateFromStream, which the net48
-        /// reference assemblies do not show.
-        /// </summary>
-        static async Task<System.Net.WebSockets.WebSocket> AcceptWebSocket(TcpListener listener)
+        static async Task<GenericMessage> Receive(Client client)
         {
-            var stream = (await listener.AcceptTcpClientAsync()).GetStream();
-            var request = new StringBuilder();
-            while (!request.ToString().EndsWith("\r\n\r\n"))
-                request.Append((char)stream.ReadByte());
-            var key = Regex.Match(request.ToString(), @"Sec-WebSocket-Key: *(\S+)", RegexOptions.IgnoreCase).Groups[1].Value;
-            using (var sha1 = SHA1.Create())
-            {
-                var accept = Convert.ToBase64String(sha1.ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
-                var response = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n");
-                await stream.WriteAsync(response, 0, response.Length);
-            }
-            var createFromStream = typeof(System.Net.WebSockets.WebSocket).GetMethod("CreateFromStream", new[] { typeof(Stream), typeof(bool), typeof(string), typeof(TimeSpan) });
-            return (System.Net.WebSockets.WebSocket)createFromStream.Invoke(null, new object[] { stream, true, null, TimeSpan.FromSeconds(30) });
+            var receive = client.ReceiveMessageAsync();
+            Assert.Same(receive, await Task.WhenAny(receive, Task.Delay(10000)));
+            return receive.Result;
         }
 
         [Fact]
         public async Task TheEncryptedWebSocketCarriesEachMessageBothWaysAndRefusesAStaleOne()
         {
-            const string key = "shared key";
             var folder = Path.GetDirectoryName(install.Server("browse/a.txt", "abc"));
             Directory.CreateDirectory(Path.Combine(folder, "sub", "inner"));
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-
-            // The local API service's side: a message with a stale timestamp, then an answer to
-            // each request through Api's message classes.
-            var peer = Task.Run(async () =>
+            var service = StartLocalApiService();
+            try
             {
-                var socket = await AcceptWebSocket(listener);
-                var stale = SignedMessage.GetTimestamp() - 600;
-                var staleFrame = JsonConvert.SerializeObject(new { Timestamp = stale, Type = MessageType.Echo, EncryptedMessage = EncryptionHelper.EncryptString(key, stale.ToString(), "{\"Text\":\"old\"}") });
-                await socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(staleFrame)), WebSocketMessageType.Binary, true, CancellationToken.None);
-                using (var client = new Client(socket, key))
+                var local = Server.Local;
+                Assert.True(Client.TryCreateClient(local, out var ws));
+                using (ws)
                 {
-                    GenericMessage request;
-                    while ((request = await client.ReceiveMessageAsync()) != null)
+                    async Task<T> Ask<T>(GenericMessage request)
                     {
-                        switch (request)
-                        {
-                            case EchoMessage echo: client.TrySendMessage(new EchoMessage { Text = echo.Text }); break;
-                            // DriveMessage.GetDrives lists Windows drive letters: Mono on Linux
-                            // gives "/" there and GetDrives fails on it, so the peer answers with
-                            // the letters of a Windows server.
-                            case DriveRequestMessage _: client.TrySendMessage(new DriveMessage { DriveLetters = { "C:", "D:" } }); break;
-                            case DirectoryContentRequestMessage content: client.TrySendMessage(DirectoryContentMessage.GetDirectoryContent(content.DirectoryPath, content.ForTreeView, out _)); break;
-                            case FileMessage file: client.TrySendMessage(new FileMessage { File = new FileModel { Name = file.File.Name + ".copy", Size = file.File.Size } }); break;
-                        }
+                        Assert.True(ws.TrySendMessage(request));
+                        return Assert.IsType<T>(await Receive(ws));
                     }
+                    Assert.Equal("hello", (await Ask<EchoMessage>(new EchoMessage { Text = "hello" })).Text);
+                    // DriveMessage.GetDrives lists Windows drive letters: Mono on Linux gives "/"
+                    // there and GetDrives fails on it, so no Drive answer comes before the next one.
+                    Assert.True(ws.TrySendMessage(new DriveRequestMessage()));
+                    Assert.Equal("after drives", (await Ask<EchoMessage>(new EchoMessage { Text = "after drives" })).Text);
+                    var listing = await Ask<DirectoryContentMessage>(new DirectoryContentRequestMessage { DirectoryPath = folder });
+                    Assert.True(listing.DirectoryExists);
+                    Assert.Equal(new object[] { "a.txt", 3L }, new object[] { listing.Files.Single().Name, listing.Files.Single().Size });
+                    Assert.Equal(new[] { "sub" }, listing.Folders.Select(f => f.Name));
+                    Assert.True(listing.Folders.Single().ContainsFolder);
+                    var file = await Ask<FileMessage>(new FileMessage { File = new FileModel { Name = "a.txt", WorkingDirectory = folder } });
+                    Assert.Equal(new object[] { "a.txt", 3L }, new object[] { file.File.Name, file.File.Size });
+                    await ws.CloseAsync();
                 }
-            });
 
-            var server = new Server { Name = "srv", Hostname = "127.0.0.1", ApiPort = ((IPEndPoint)listener.LocalEndpoint).Port };
-            server.SetKey(key);
-            Assert.True(Client.TryCreateClient(server, out var ws));
-            using (ws)
-            {
-                async Task<GenericMessage> Receive()
+                // A message with a stale timestamp is refused: the fresh one after it is answered first.
+                using (var socket = new ClientWebSocket())
                 {
-                    var receive = ws.ReceiveMessageAsync();
-                    Assert.Same(receive, await Task.WhenAny(receive, Task.Delay(10000)));
-                    return receive.Result;
+                    await socket.ConnectAsync(new Uri($"ws://127.0.0.1:{local.ApiPort}"), CancellationToken.None);
+                    var now = SignedMessage.GetTimestamp();
+                    foreach (var (timestamp, text) in new[] { (now - 600, "old"), (now, "new") })
+                    {
+                        var frame = JsonConvert.SerializeObject(new { Timestamp = timestamp, Type = MessageType.Echo, EncryptedMessage = EncryptionHelper.EncryptString(local.Key, timestamp.ToString(), "{\"Text\":\"" + text + "\"}") });
+                        await socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(frame)), WebSocketMessageType.Binary, true, CancellationToken.None);
+                    }
+                    using (var client = new Client(socket, local.Key))
+                        Assert.Equal("new", Assert.IsType<EchoMessage>(await Receive(client)).Text);
                 }
-                async Task<T> Ask<T>(GenericMessage request)
-                {
-                    Assert.True(ws.TrySendMessage(request));
-                    return Assert.IsType<T>(await Receive());
-                }
-                Assert.Null(await Receive());
-                Assert.Equal("hello", (await Ask<EchoMessage>(new EchoMessage { Text = "hello" })).Text);
-                Assert.Equal(new[] { "C:", "D:" }, (await Ask<DriveMessage>(new DriveRequestMessage())).DriveLetters);
-                var listing = await Ask<DirectoryContentMessage>(new DirectoryContentRequestMessage { DirectoryPath = folder });
-                Assert.True(listing.DirectoryExists);
-                Assert.Equal(new object[] { "a.txt", 3L }, new object[] { listing.Files.Single().Name, listing.Files.Single().Size });
-                Assert.Equal(new[] { "sub" }, listing.Folders.Select(f => f.Name));
-                Assert.True(listing.Folders.Single().ContainsFolder);
-                var file = await Ask<FileMessage>(new FileMessage { File = new FileModel { Name = "a.txt", Size = 3 } });
-                Assert.Equal(new object[] { "a.txt.copy", 3L }, new object[] { file.File.Name, file.File.Size });
-
-                await ws.CloseAsync();
-                Assert.True(peer.Wait(10000), "the peer did not see the socket close");
             }
-            listener.Stop();
+            finally
+            {
+                ProductInstall.Terminate(service);
+            }
         }
 
         [Fact]
