@@ -18,16 +18,29 @@ namespace WebPortal.Tests
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "webportal-" + Guid.NewGuid().ToString("N"));
         public readonly int Port = FreePort();
         public readonly int LocalPort = FreePort();
+        public readonly int ApiPort = FreePort();
         public string InstallPath => Path.Combine(Dir, "inst");
         public string WebRoot => Path.Combine(InstallPath, "Clients", "www");
         public string PortalPath => Path.Combine(Dir, "portal");
         public readonly HttpClient Http;
         private readonly Process wine;
+        private readonly Process localApi;
 
         public Portal()
         {
             Run(new[] { "bash", Path.Combine(RepoRoot, "stubs", "install-product.sh"), Dir, "--wine" },
-                ("WEBPORTAL_PORT", Port.ToString()), ("WEBPORTAL_LOCAL_PORT", LocalPort.ToString()));
+                ("WEBPORTAL_PORT", Port.ToString()), ("WEBPORTAL_LOCAL_PORT", LocalPort.ToString()), ("API_PORT", ApiPort.ToString()));
+
+            // The local API service, another program of the product: its stand-in under Mono on
+            // the same installation.
+            Run(new[] { "dotnet", "build", Path.Combine(RepoRoot, "stubs", "LocalApiService", "LocalApiService.csproj"), "-c", "Release", "-o", Path.Combine(Dir, "localapi") });
+            var api = new ProcessStartInfo(Path.Combine(RepoRoot, "stubs", "mono-run.sh"), new[] { Path.Combine(Dir, "localapi", "LocalApiService.exe") })
+            {
+                WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true,
+                Environment = { ["HOME"] = Path.Combine(Dir, "home"), ["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "registry") }
+            };
+            localApi = Process.Start(api);
+            localApi.StandardOutput.ReadLine();
             Run(new[] { "dotnet", "publish", Path.Combine(RepoRoot, "004_WebPortal", "WebPortal.csproj"), "-c", "Release", "-o", PortalPath });
 
             var psi = new ProcessStartInfo("wine", "WebPortal.exe") { WorkingDirectory = PortalPath, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
@@ -84,6 +97,7 @@ namespace WebPortal.Tests
             Process.Start("kill", $"-INT {wine.Id}").WaitForExit();
             if (!wine.WaitForExit(30000))
                 wine.Kill(true);
+            localApi.Kill();
             Process.Start(new ProcessStartInfo("wineserver", "-k") { Environment = { ["WINEPREFIX"] = Path.Combine(Dir, "wine") } }).WaitForExit();
             Process.Start("rm", new[] { "-rf", Dir }).WaitForExit();
         }

@@ -25,7 +25,6 @@ using WebPortal.ViewModels;
 
 namespace WebPortal.Controllers
 {
-    [AllowAnonymous]
     public class HomeController : Controller
     {
         //
@@ -323,7 +322,7 @@ namespace WebPortal.Controllers
                 }
                 else
                 {
-                    applications = Helpers.Applications.GetAssignedApplications(authenticatedUser!.Username, settings.UseApplicationFullPath, logger);
+                    applications = Helpers.Applications.GetAssignedApplications(authenticatedUser!.DomainLogin, settings.UseApplicationFullPath, logger);
                 }
 
                 // Determines all applications should be launched based on the access mode and the request
@@ -750,7 +749,7 @@ namespace WebPortal.Controllers
                 var appControlIni = new AppControlIni();
                 // Administrators are turned away only when the "noweb4admin" value is exactly
                 // "yes".
-                if ("yes".Equals(appControlIni.Data["Security"]["noweb4admin"]))
+                if ("yes".Equals(appControlIni.Data["Security"]?["noweb4admin"]))
                 {
                     logger.LogInformation("Admin cannot connect from the web portal");
                     return RedirectToAction("Home", "Error", (int)ErrorCode.THE_AUTHENTICATED_USER_COULD_NOT_BE_RETRIEVED_PLEASE_AUTHENTICATE_YOUSELF_AGAIN);

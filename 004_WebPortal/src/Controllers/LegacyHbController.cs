@@ -78,9 +78,7 @@ public class LegacyHbController : Controller
 			logger.LogDebug("Load balancing request for login {Login} and domain {Domain}", login, domain);
 			string loginQuery = LoadBalancingHelper.GetLoginQuery(login, domain);
 
-			// A failed choice with an empty error message falls through and returns whatever
-			// ipAddress holds.
-			if (!localApiService.TryChooseServer(loginQuery, out string ipAddress, out string errorMessage) && !string.IsNullOrEmpty(errorMessage))
+			if (!localApiService.TryChooseServer(loginQuery, out string ipAddress, out string errorMessage))
 			{
 				logger.LogError("Failed to choose a load balanced server: {ErrorMessage}", errorMessage);
 				// Failures are answered with this text body, not an HTTP error status.
@@ -129,7 +127,7 @@ public class LegacyHbController : Controller
 		var appControlIni = new AppControlIni();
 		// The file is read on every GET, so a change takes effect without a restart; only the
 		// exact lowercase value "yes" disables GET.
-		return appControlIni.Data["Security"].ContainsKey("disable_getrequests_webportal")
+		return appControlIni.Data["Security"]?.ContainsKey("disable_getrequests_webportal") == true
 			&& "yes".Equals(appControlIni.Data["Security"]["disable_getrequests_webportal"]);
 	}
 
