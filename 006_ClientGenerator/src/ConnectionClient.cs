@@ -23,10 +23,11 @@ namespace ClientGenerator
             "disk", "selectdisk", "prt", "preview", "prtdefault", "prtdefaultsystem", "pagescaling"
         };
 
-        /// <summary>What a member holds while its option is not given: the security options are off.</summary>
+        /// <summary>What a member holds while its option is not given: the security options are off, every disk is chosen.</summary>
         static readonly Dictionary<string, string> Defaults = new Dictionary<string, string>
         {
-            { "lock", "off" }, { "serial", "off" }, { "timelimit", "0" }, { "useasrdg", "off" }, { "doloadbalancing", "0" }
+            { "lock", "off" }, { "serial", "off" }, { "timelimit", "0" }, { "useasrdg", "off" }, { "doloadbalancing", "0" },
+            { "selectdisk", "all" }
         };
 
         // The options given, by name, and the names without a member in the order they came.
@@ -57,7 +58,7 @@ namespace ClientGenerator
         public string PortLoadBalancing { get { return Get("portloadbalancing"); } set { Set("portloadbalancing", value); } }
         /// <summary>"on" to map the local disks.</summary>
         public string Disk { get { return Get("disk"); } set { Set("disk", value); } }
-        /// <summary>The mapped disks, e.g. "C:, D:"; empty or "all" for every disk.</summary>
+        /// <summary>The mapped disks, e.g. "C:, D:"; "all" for every disk.</summary>
         public string SelectDisk { get { return Get("selectdisk"); } set { Set("selectdisk", value); } }
         /// <summary>"on" to map the local printers.</summary>
         public string Prt { get { return Get("prt"); } set { Set("prt", value); } }

@@ -44,20 +44,25 @@ namespace ClientGenerator
             // fixed order by index.
             checkBoxComboBoxDisks.Items.AddRange("ABCDEFGHIJKLMNOPQRSTUVWXYZ".Select(c => $"{c}:").ToArray());
             checkBoxDisks.Checked = _client.Disk.Equals("on");
+            // Checked raises no event when it stays false, so the drive choice follows it here.
+            checkBoxComboBoxDisks.Enabled = checkBoxAllDisks.Enabled = checkBoxDisks.Checked;
 
-            // A null, empty or "all" selection means every drive, so "All" is ticked and its
-            // handler checks each item and writes "" back to SelectDisk.
-            if (String.IsNullOrEmpty(_client.SelectDisk) || _client.SelectDisk.Equals("all"))
+            // An "all" selection (also a client that names none) means every drive, so "All" is
+            // ticked and its handler checks each item and writes "all" back to SelectDisk.
+            if (_client.SelectDisk.Equals("all"))
             {
                 checkBoxAllDisks.Checked = true;
             }
             else
             {
+                // Each item checked writes the drives checked so far to SelectDisk, so the stored
+                // selection is read once before.
+                string selectDisk = _client.SelectDisk;
                 foreach (var checkBoxComboBoxItem in checkBoxComboBoxDisks.CheckBoxItems)
                 {
                     // Membership is a substring test on the stored text, so each item is checked
                     // when its "X:" form appears anywhere in SelectDisk.
-                    checkBoxComboBoxItem.Checked = _client.SelectDisk.Contains(checkBoxComboBoxItem.Text);
+                    checkBoxComboBoxItem.Checked = selectDisk.Contains(checkBoxComboBoxItem.Text);
                 }
             }
 
@@ -107,10 +112,9 @@ namespace ClientGenerator
             else
             {
                 labelPrinters.Visible = false;
-                // CheckBoxItems[3] is "D:" only if item 0 is "A:"; the items are added in
-                // alphabetical order from A, so index 3 tracks the fourth letter, and reordering
-                // the list moves which drive gates the printer panels.
-                if (!checkBoxDisks.Checked || !checkBoxComboBoxDisks.CheckBoxItems[3].Checked)
+                // CheckBoxItems[2] is "C:", as the items are added in alphabetical order from A;
+                // reordering the list moves which drive gates the printer panels.
+                if (!checkBoxDisks.Checked || !checkBoxComboBoxDisks.CheckBoxItems[2].Checked)
                 {
                     tableLayoutPanelAction.Visible = false;
                     tableLayoutPanelScaling.Visible = false;
@@ -194,8 +198,7 @@ namespace ClientGenerator
                 {
                     comboItem.Checked = true;
                 }
-                // An empty SelectDisk is read back on load as all drives.
-                _client.SelectDisk = "";
+                _client.SelectDisk = "all";
             }
         }
 

@@ -379,7 +379,7 @@ namespace ClientGenerator
             roundButtonPrinter.SquareSide = RoundButton.SquareSideOption.None;
             roundButtonPrinter.TabIndex = 13;
             roundButtonPrinter.TabStop = false;
-            roundButtonPrinter.Theme = RoundButton.ThemeType.TSPlusOrange;
+            roundButtonPrinter.Theme = RoundButton.ThemeType.MelvoVoOrange;
             roundButtonPrinter.UseVisualStyleBackColor = true;
             // 
             // roundPanelNoUP

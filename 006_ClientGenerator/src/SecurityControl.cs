@@ -65,6 +65,7 @@ namespace ClientGenerator
             // Setting these boxes runs their designer-attached handlers, which write the same
             // value back and enable the matching text box.
             checkBoxRDG.Checked = _client.UseAsRdg.Equals("on");
+            textBoxServerName.Text = _client.RDGServerName;
             checkBoxLB.Checked = _client.DoLoadBalancing.Equals("1");
             textBoxLB.Text = _client.PortLoadBalancing;
         }

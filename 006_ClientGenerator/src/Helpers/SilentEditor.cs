@@ -24,7 +24,7 @@ namespace ClientGenerator.Helpers
                     return 2;
                 }
 
-                if (LoadConnectionClient(options.Path))
+                if (LoadConnectionClient(options.Path, connectionClient))
                 {
                     if (!string.IsNullOrWhiteSpace(options.User))
                         connectionClient.User = options.User;
@@ -36,7 +36,7 @@ namespace ClientGenerator.Helpers
                     if (!string.IsNullOrWhiteSpace(options.Mode))
                         connectionClient.Remoteapp = options.Mode.Equals("remoteapp", StringComparison.OrdinalIgnoreCase) ? "on" : "off";
 
-                    SaveConnectionClient(options.Output);
+                    SaveConnectionClient(options.Output, connectionClient);
                     return 0;
                 }
                 else
@@ -67,7 +67,7 @@ namespace ClientGenerator.Helpers
                     connectionClient = cc;
                     SaveConnectionClient(!string.IsNullOrWhiteSpace(locVal)
                         ? Path.Combine(locVal, nameVal)
-                        : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), nameVal));
+                        : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), nameVal), connectionClient);
                     return 0;
                 }
                 return 2;
@@ -79,17 +79,17 @@ namespace ClientGenerator.Helpers
             }
         }
 
-        private static bool LoadConnectionClient(string path)
+        internal static bool LoadConnectionClient(string path, ConnectionClient client)
         {
             string encrypted = File.ReadAllText(path);
             string cmd = AESEncryption.Decrypt(encrypted, "Tune");
 
-            return connectionClient.ParseFileContent(cmd);
+            return client.ParseFileContent(cmd);
         }
 
-        internal static void SaveConnectionClient(string outputPath)
+        internal static void SaveConnectionClient(string outputPath, ConnectionClient client)
         {
-            string cmd = AESEncryption.Encrypt(connectionClient.BuildFileContent(false), "Tune");
+            string cmd = AESEncryption.Encrypt(client.BuildFileContent(false), "Tune");
             cmd = "[version2]" + Environment.NewLine + cmd;
 
             string tempPath = Path.Combine(userRDP6path, Path.GetFileName(outputPath));
