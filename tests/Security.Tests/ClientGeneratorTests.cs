@@ -32,7 +32,7 @@ namespace Security.Tests
         /// program's calls: AES-256-CBC, zero IV, PKCS#7, the key derived (CryptDeriveKey) from the
         /// MD5 hash of the program's pass-phrase; the text is UTF-16.
         /// </summary>
-        static string Decrypt(string connectFile)
+        internal static string Decrypt(string connectFile)
         {
             var hex = File.ReadAllText(connectFile).Split('\n')[1].Substring(2);
             var cipher = Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray();
