@@ -58,6 +58,13 @@ namespace WebPortal.Common.Settings
         public bool IsActivated(string domainLogin) => !string.IsNullOrEmpty(GetSecret(domainLogin));
 
         public string GetSecret(string domainLogin) => data["Secrets"][domainLogin];
+
+        /// <summary>Activates 2FA for the user with the secret his authenticator app holds.</summary>
+        public void Save(string domainLogin, string secret)
+        {
+            data["Secrets"][domainLogin] = secret;
+            IniStore.Write("twofactorsecrets.ini", data);
+        }
     }
 
     internal static class IniStore
@@ -67,6 +74,11 @@ namespace WebPortal.Common.Settings
         {
             var path = Path.Combine(Api.Product.UserDesktopFilesPath, fileName);
             return File.Exists(path) ? new FileIniDataParser().ReadFile(path, Encoding.UTF8) : new IniData();
+        }
+
+        internal static void Write(string fileName, IniData data)
+        {
+            new FileIniDataParser().WriteFile(Path.Combine(Api.Product.UserDesktopFilesPath, fileName), data, Encoding.UTF8);
         }
     }
 }

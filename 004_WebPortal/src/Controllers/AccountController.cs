@@ -62,7 +62,7 @@ namespace WebPortal.Controllers
 
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { id = 1410 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1410 });
             }
 
             if (isSamlConfigured && !viewModel.IsPreview)
@@ -81,7 +81,7 @@ namespace WebPortal.Controllers
             if (settings.AllowOnlyExternalAuthentication)
             {
                 logger.LogInformation("Only external authentication is allowed");
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { id = 1415 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1415 });
             }
 
             if (User.Identity != null && User.Identity.IsAuthenticated)
@@ -89,7 +89,7 @@ namespace WebPortal.Controllers
                 if (!UserContext.TryGetAuthenticatedUser(HttpContext, true, out AuthenticatedUser authenticatedUser))
                 {
                     logger.LogError("Failed to retieve authenticated user from context");
-                    return RedirectToAction(nameof(HomeController.Error), "Home", new { id = 1409 });
+                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1409 });
                 }
 
                 if (UserContext.IsWindowsAuthentication(User.Identity.AuthenticationType) && !authenticatedUser.IsAuthenticated)
@@ -115,7 +115,7 @@ namespace WebPortal.Controllers
                 ModelState.AddModelError("", Lang.Translate("V19", error));
             }
 
-            return View(viewModel);
+            return View(nameof(Login), viewModel);
         }
 
         [HttpGet("FormLogin")]
@@ -171,13 +171,13 @@ namespace WebPortal.Controllers
                 if (HttpContext.Request.HasFormContentType && HttpContext.Request.Form.TryGetValue("SAMLResponse", out var samlResponse))
                 {
                     logger.LogInformation("SAMLResponse received from form on POST Login page");
-                    return RedirectToAction(nameof(SamlAuthController.AssertionConsumerService), "SamlAuth");
+                    return RedirectToActionPreserveMethod(nameof(SamlAuthController.AssertionConsumerService), "SamlAuth");
                 }
 
                 if (settings.AllowOnlyExternalAuthentication)
                 {
                     logger.LogInformation("Only external authentication is allowed");
-                    return RedirectToAction(nameof(HomeController.Error), "Home", new { id = 1415 });
+                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1415 });
                 }
 
                 model.Layout ??= new Layout();
@@ -371,14 +371,14 @@ namespace WebPortal.Controllers
             if (!IsPasswordResetEnabled())
             {
                 logger.LogError("Reset feature is not enabled");
-                return RedirectToAction(nameof(HomeController.Index), "Home", new { id = 1413 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1413 });
             }
 
 
             if (!UserContext.TryGetAuthenticatedUser(HttpContext, true, out AuthenticatedUser authenticatedUser))
             {
                 logger.LogError("Failed to retieve authenticated user from context");
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { id = 1409 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1409 });
             }
 
             if (authenticatedUser.IsAdmin)
@@ -388,7 +388,7 @@ namespace WebPortal.Controllers
                 if ("yes".Equals(ini.Data["Security"]["noweb4admin"]))
                 {
                     logger.LogInformation("Admin cannot connect from the web portal");
-                    return RedirectToAction(nameof(HomeController.Error), "Home", new { id = 1412 });
+                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1412 });
                 }
             }
 
@@ -401,7 +401,7 @@ namespace WebPortal.Controllers
 
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { id = 1410 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1410 });
             }
 
             return View(viewModel);
@@ -455,7 +455,7 @@ namespace WebPortal.Controllers
                 if (!UserContext.TryGetAuthenticatedUser(HttpContext, true, out AuthenticatedUser authenticatedUser))
                 {
                     logger.LogError("Failed to retieve authenticated user from context");
-                    return RedirectToAction(nameof(HomeController.Error), "Home", new { id = 1409 });
+                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1409 });
                 }
 
                 if (string.IsNullOrEmpty(model.Password) || model.Password != authenticatedUser.Password)
@@ -485,7 +485,7 @@ namespace WebPortal.Controllers
                 if (model.NewPassword != model.NewConfirmedPassword)
                 {
                     logger.LogDebug("New password and confirmed password do not match");
-                    ModelState.AddModelError("", Lang.Translate("V18", "NewpasswordandconfirmedpasNewPasswordAndConfirmedPasswordDoNotMatchsworddonotmatch"));
+                    ModelState.AddModelError("", Lang.Translate("V18", "NewPasswordAndConfirmedPasswordDoNotMatch"));
                     return View(model);
                 }
 
@@ -497,7 +497,7 @@ namespace WebPortal.Controllers
                     {
                         logger.LogInformation("Admin cannot connect from the web portal");
                         ModelState.AddModelError("", Lang.Translate("V19", "WebPortalAccessDenied"));
-                        return View("Login", model);
+                        return View(model);
                     }
                 }
 
@@ -550,7 +550,7 @@ namespace WebPortal.Controllers
 
                 if (UserContext.IsWindowsAuthentication(User.Identity.AuthenticationType))
                 {
-                    await HttpContext.SignOutAsync(User.Identity.AuthenticationType);
+                    await HttpContext.SignOutAsync("Cookies");
                 }
                 else if (User.Identity.AuthenticationType == "Cookies")
                 {
@@ -582,7 +582,7 @@ namespace WebPortal.Controllers
             var viewModel = new LogoutViewModel();
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { id = 1410 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1410 });
             }
 
             return View("Logout", new LogoutViewModel());
@@ -617,7 +617,7 @@ namespace WebPortal.Controllers
             logger.LogInformation("User {Username} is logging out.", User.Identity?.Name);
 
             HttpContext.Session.Clear();
-            await HttpContext.SignOutAsync(User.Identity.AuthenticationType);
+            await HttpContext.SignOutAsync("Cookies");
 
             if (User.Identity?.AuthenticationType == "saml2")
             {
@@ -629,7 +629,7 @@ namespace WebPortal.Controllers
             var viewModel = new LogoutViewModel();
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { id = 1410 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1410 });
             }
 
             return View("Logout", viewModel);
@@ -649,12 +649,12 @@ namespace WebPortal.Controllers
                 logger.LogInformation("User {Username} is logging out.", User.Identity?.Name);
 
                 HttpContext.Session.Clear();
-                await HttpContext.SignOutAsync(User.Identity.AuthenticationType);
+                await HttpContext.SignOutAsync("Cookies");
             }
 
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { id = 1410 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1410 });
             }
 
             return View("AccessDenied", viewModel);
@@ -665,7 +665,7 @@ namespace WebPortal.Controllers
         /// </summary>
         [HttpPost("LoginRequest")]
         [AllowAnonymous]
-        public IActionResult LoginRequest([FromBody] string domain, [FromBody] string login, [FromBody] string origin)
+        public IActionResult LoginRequest(string domain, string login, string origin)
         {
             logger.LogDebug("Serving LoginRequest page (POST)...");
 

@@ -235,7 +235,7 @@ namespace WebPortal.Controllers
                 // The check needs the model's Layout, so it runs after the model is built.
                 if (!("Creative".Equals(model.Layout.WebPortalSettings.Theme)))
                 {
-                    return RedirectToAction("Home", "Error", (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL);
+                    return RedirectToAction("Error", "Home", new { errorCode = (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL });
                 }
 
                 return View("Index", model);
@@ -387,7 +387,7 @@ namespace WebPortal.Controllers
             var model = new LoadingViewModel();
             if (!("Creative".Equals(model.Layout.WebPortalSettings.Theme)))
             {
-                return RedirectToAction("Home", "Error", (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL);
+                return RedirectToAction("Error", "Home", new { errorCode = (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL });
             }
             return View("Loading", new LoadingViewModel());
         }
@@ -693,7 +693,7 @@ namespace WebPortal.Controllers
                     // The session is cleared before signing out, so the cached applications and
                     // user data go with it.
                     HttpContext.Session.Clear();
-                    await HttpContext.SignOutAsync(User.Identity.AuthenticationType!);
+                    await HttpContext.SignOutAsync("Cookies");
                 }
             }
 
@@ -753,7 +753,7 @@ namespace WebPortal.Controllers
                 if ("yes".Equals(appControlIni.Data["Security"]["noweb4admin"]))
                 {
                     logger.LogInformation("Admin cannot connect from the web portal");
-                    return RedirectToAction("Home", "Error", (int)ErrorCode.THE_AUTHENTICATED_USER_COULD_NOT_BE_RETRIEVED_PLEASE_AUTHENTICATE_YOUSELF_AGAIN);
+                    return RedirectToAction("Error", "Home", new { errorCode = (int)ErrorCode.THE_AUTHENTICATED_USER_COULD_NOT_BE_RETRIEVED_PLEASE_AUTHENTICATE_YOUSELF_AGAIN });
                 }
             }
             

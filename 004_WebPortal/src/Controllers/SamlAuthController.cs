@@ -46,7 +46,7 @@ namespace WebPortal.Controllers
             if (!NativeMethods.InternetGetConnectedState(out var flags, 0) || flags.HasFlag(ConnectionStates.INTERNET_CONNECTION_OFFLINE))
             {
                 logger.LogError("No internet connection detected. Cannot proceed with SAML authentication.");
-                return RedirectToAction("Error", "Home", new { errCode = 1405 });
+                return RedirectToAction("Error", "Home", new { errorCode = 1405 });
             }
 
             logger.LogInformation("Initiating SAML authentication request...");
@@ -70,7 +70,7 @@ namespace WebPortal.Controllers
             if (!Request.HasFormContentType || !Request.Form.ContainsKey("SAMLResponse"))
             {
                 logger.LogWarning("Received non-SAML request at AssertionConsumerService");
-                return RedirectToAction("Error", "Home", new { errCode = 1406 });
+                return RedirectToAction("Error", "Home", new { errorCode = 1406 });
             }
 
             var httpRequest = Request.ToGenericHttpRequest(validate: true);
@@ -143,7 +143,7 @@ namespace WebPortal.Controllers
                 {
                     logger.LogError("Invalid credentials for user {DomainName}\\{Username}", localServer, username);
                     logger.LogWarning("SAML authentication is not configured for user {DomainName}\\{Username}", localServer, username);
-                    return RedirectToAction("Error", "Home", new { errCode = 1407 });
+                    return RedirectToAction("Error", "Home", new { errorCode = 1407 });
                 }
 
                 var claims = new List<Claim>
@@ -180,7 +180,7 @@ namespace WebPortal.Controllers
                 // Every failure in this block ends as error 1408, including a failed status or
                 // failed validation. Only the exception message is logged.
                 logger.LogError("An error occurred while processing SAML response: {Message}", ex.Message);
-                return RedirectToAction("Error", "Home", new { errCode = 1408 });
+                return RedirectToAction("Error", "Home", new { errorCode = 1408 });
             }
         }
 
@@ -194,7 +194,7 @@ namespace WebPortal.Controllers
             if (!Request.Query.ContainsKey("SAMLRequest"))
             {
                 logger.LogWarning("Received non-SAML request at SingleLogout");
-                return RedirectToAction("Error", "Home", new { errCode = 1406 });
+                return RedirectToAction("Error", "Home", new { errorCode = 1406 });
             }
 
             var httpRequest = Request.ToGenericHttpRequest(true);
@@ -208,8 +208,8 @@ namespace WebPortal.Controllers
                 status = Saml2StatusCodes.Success;
 
                 HttpContext.Session.Clear();
-                // The session is cleared before the "saml2" scheme is signed out.
-                await HttpContext.SignOutAsync("saml2");
+                // The session is cleared, then the cookie the assertion consumer signed in with.
+                await HttpContext.SignOutAsync("Cookies");
             }
             catch (Exception ex)
             {
@@ -239,7 +239,7 @@ namespace WebPortal.Controllers
             // error 1410.
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction("Error", "Home", new { errCode = 1410 });
+                return RedirectToAction("Error", "Home", new { errorCode = 1410 });
             }
 
             var httpRequest = Request.ToGenericHttpRequest(validate: true);

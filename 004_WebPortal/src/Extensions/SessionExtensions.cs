@@ -6,10 +6,10 @@ namespace WebPortal.Extensions
     {
         internal static void SetAuthenticatedUser(this ISession session, AuthenticatedUser user)
         {
-            session.SetString("AuthSource", user.AuthSource);
-            session.SetString("Domain", user.Domain);
+            session.SetString("AuthSource", user.AuthSource ?? string.Empty);
+            session.SetString("Domain", user.Domain ?? string.Empty);
             session.SetString("Username", user.Username);
-            session.SetString("Password", user.Password);
+            session.SetString("Password", user.Password ?? string.Empty);
             session.SetString("RememberMe", user.RememberMe.ToString());
             session.SetString("TwoFaCode", user.TwoFaCode);
             session.SetString("IsWebCredentials", user.IsWebCredentials.ToString());
@@ -17,7 +17,7 @@ namespace WebPortal.Extensions
             session.SetString("IsWindowsCredentialsValidated", user.IsWindowsCredentialsValidated.ToString());
             session.SetString("IsAuthenticated", user.IsAuthenticated.ToString());
             session.SetString("IsAdmin", user.IsAdmin.ToString());
-            session.SetString("DisplayName", user.DisplayName);
+            session.SetString("DisplayName", user.DisplayName ?? string.Empty);
         }
         
         internal static AuthenticatedUser GetAuthenticatedUser(this ISession session)
