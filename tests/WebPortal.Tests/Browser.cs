@@ -40,6 +40,15 @@ namespace WebPortal.Tests
             return await Last.Content.ReadAsStringAsync();
         }
 
+        /// <summary>Submits the form of the page, as its script would, with its hidden fields.</summary>
+        public Task<string> SubmitForm(string page)
+        {
+            var action = WebUtility.HtmlDecode(Regex.Match(page, "<form[^>]* action=\"([^\"]+)\"").Groups[1].Value);
+            var fields = Regex.Matches(page, "<input[^>]* name=\"([^\"]+)\"[^>]* value=\"([^\"]*)\"")
+                .Select(m => (m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value))).ToArray();
+            return Post(action, fields);
+        }
+
         public string Location => Last.Headers.Location?.OriginalString;
 
         public Task<string> SignIn(string domain, string username, string password, bool rememberMe = false)

@@ -12,7 +12,7 @@ namespace WebPortal.Tests
     /// stand-in installation (stubs/install-product.sh --wine) in a temp folder; tests call it over
     /// HTTP on 127.0.0.1.
     /// </summary>
-    public sealed class Portal : IDisposable
+    public class Portal : IDisposable
     {
         public static readonly string RepoRoot = FindRepoRoot();
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "webportal-" + Guid.NewGuid().ToString("N"));
@@ -31,7 +31,7 @@ namespace WebPortal.Tests
             Run(new[] { "dotnet", "publish", Path.Combine(RepoRoot, "004_WebPortal", "WebPortal.csproj"), "-c", "Release", "-o", PortalPath });
 
             var psi = new ProcessStartInfo("wine", "WebPortal.exe") { WorkingDirectory = PortalPath, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var (name, value) in WineEnvironment)
+            foreach (var (name, value) in WineEnvironment.Concat(Settings))
                 psi.Environment[name] = value;
             // Wine opens no window, so none is in the way of the Mono tests' window searches.
             psi.Environment.Remove("DISPLAY");
@@ -61,6 +61,9 @@ namespace WebPortal.Tests
         /// </summary>
         public (string, string)[] WineEnvironment => new[] { ("WINEPREFIX", Path.Combine(Dir, "wine")), ("WINEDEBUG", "-all"), ("DOTNET_EnableWriteXorExecute", "0") };
 
+        /// <summary>Configuration of the portal (environment variables), beyond its appsettings.json.</summary>
+        protected virtual (string, string)[] Settings => Array.Empty<(string, string)>();
+
         public string PortalLog => File.ReadAllText(Path.Combine(PortalPath, "logs", "WebPortal.log"));
 
         public string Run(string[] command, params (string, string)[] environment)
@@ -78,7 +81,7 @@ namespace WebPortal.Tests
             return output;
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             // The portal ends on Ctrl+C.
             Process.Start("kill", $"-INT {wine.Id}").WaitForExit();
@@ -88,7 +91,7 @@ namespace WebPortal.Tests
             Process.Start("rm", new[] { "-rf", Dir }).WaitForExit();
         }
 
-        static int FreePort()
+        protected static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
