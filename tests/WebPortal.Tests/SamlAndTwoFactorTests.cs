@@ -46,6 +46,17 @@ namespace WebPortal.Tests
             await browser.PostForm("/Account/FormLogin", "/Account/Login", ("SAMLResponse", samlResponse));
             Assert.Equal(System.Net.HttpStatusCode.TemporaryRedirect, browser.Last.StatusCode);
             Assert.Equal("/Saml/AssertionConsumerService", browser.Location);
+
+            // Single logout started by the identity provider: the portal answers it with a logout
+            // response posted back. Under Wine it cannot check the request's signature either, so
+            // it answers RequestDenied and the user stays signed in.
+            await browser.SignIn("WINEDOM", "erin", "secret");
+            await browser.Get($"{portal.IdPUrl}/logout?user=erin@idp.example");
+            Assert.StartsWith($"http://127.0.0.1:{portal.Port}/Saml/SingleLogout?SAMLRequest=", browser.Location);
+            var logout = await browser.Get(browser.Location);
+            Assert.Contains($"action=\"{portal.IdPUrl}/slo\"", logout);
+            var logoutResponse = Encoding.UTF8.GetString(Convert.FromBase64String(System.Net.WebUtility.HtmlDecode(Regex.Match(logout, "name=\"SAMLResponse\" value=\"([^\"]+)\"").Groups[1].Value)));
+            Assert.Contains("RequestDenied", logoutResponse);
         }
 
         [Fact]

@@ -147,6 +147,28 @@ namespace WebPortal.Tests
         }
 
         [Fact]
+        public async Task LoginRequestAnswersOkForEveryUserWhileTwoFactorIsNotLicensed()
+        {
+            var browser = new Browser(portal.Port);
+            Assert.Equal("ko", await browser.Post("/Account/LoginRequest", ("domain", "WINEDOM")));
+            Assert.Equal("ok", await browser.Post("/Account/LoginRequest", ("domain", "WINEDOM"), ("login", "erin")));
+
+            // Switched on, two-factor sign-in is still not enforced: the licence stand-in refuses.
+            var settings = Path.Combine(portal.InstallPath, "UserDesktop", "files", "twofactorsettings.ini");
+            File.WriteAllText(settings, "[Global]\nEnabled=yes\n");
+            try
+            {
+                Assert.Equal("ok", await browser.Post("/Account/LoginRequest", ("domain", "WINEDOM"), ("login", "erin")));
+                await browser.SignIn("WINEDOM", "erin", "secret");
+                Assert.Equal("/", browser.Location);
+            }
+            finally
+            {
+                File.Delete(settings);
+            }
+        }
+
+        [Fact]
         public async Task WindowsSignInIsOfferedToThisMachineButWineCannotCompleteIt()
         {
             // A browser on this machine is offered Windows sign-in (Negotiate). Wine's SSPI has no

@@ -198,7 +198,8 @@ namespace WebPortal.Controllers
             }
 
             var httpRequest = Request.ToGenericHttpRequest(true);
-            var logoutRequest = new Saml2LogoutRequest(configuration, User);
+            // The user to log out is read from the request: the portal's cookie holds no SAML name id.
+            var logoutRequest = new Saml2LogoutRequest(configuration);
             Saml2StatusCodes status;
 
             try
