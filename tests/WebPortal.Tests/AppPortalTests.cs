@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace WebPortal.Tests
@@ -16,6 +17,58 @@ namespace WebPortal.Tests
         public AppPortalTests(Portal portal)
         {
             this.portal = portal;
+        }
+
+        [Fact]
+        public async Task TheHomePageListsTheApplicationsAssignedToTheUserByCategory()
+        {
+            var appControl = Path.Combine(portal.InstallPath, "UserDesktop", "files", "AppControl.ini");
+            var before = File.ReadAllText(appControl);
+            try
+            {
+                File.WriteAllText(appControl, "[Security]\r\nnoweb4admin=no\r\n" +
+                    "[App6]\r\nappname=Notepad\r\npath=C:\\notepad.exe\r\nusers=winedom\\Bob;WINEDOM\\carol\r\nfolder=Office\r\n" +
+                    "[App7]\r\nappname=Calc\r\npath=C:\\calc.exe\r\nusers=WINEDOM\\alice\r\nfolder=Tools\r\n" +
+                    "[App8]\r\nappname=Paint\r\npath=C:\\paint.exe\r\nall_users=yes\r\n");
+
+                var bob = new Browser(portal.Port);
+                await bob.SignIn("WINEDOM", "bob", "secret");
+                var page = await bob.Get("/");
+                Assert.Equal(new[] { "Notepad", "Paint" }, Regex.Matches(page, "class=\"application\"[^>]*>([^<]+)<").Select(m => m.Groups[1].Value));
+                Assert.Contains("category=Office", page);
+                Assert.DoesNotContain("Tools", page);
+                var office = await bob.Get("/Home/Index?category=Office");
+                Assert.Equal(new[] { "Notepad" }, Regex.Matches(office, "class=\"application\"[^>]*>([^<]+)<").Select(m => m.Groups[1].Value));
+
+                // A visitor who has not signed in is asked to.
+                var visitor = new Browser(portal.Port);
+                await visitor.Get("/");
+                Assert.Contains("/Account/Login", visitor.Location);
+            }
+            finally
+            {
+                File.WriteAllText(appControl, before);
+            }
+        }
+
+        [Fact]
+        public async Task LaunchIsRefusedWhileTheLicenceIsNotValid()
+        {
+            var bob = new Browser(portal.Port);
+            await bob.SignIn("WINEDOM", "bob", "secret");
+            var token = Regex.Match(await bob.Get("/"), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+
+            var launch = new HttpRequestMessage(HttpMethod.Post, "/Launch")
+            {
+                Content = new StringContent("{\"SectionName\":\"App8\",\"ApplicationName\":\"Paint\",\"AccessMode\":\"HTML5\"}", Encoding.UTF8, "application/json")
+            };
+            launch.Headers.Add("X-CSRF-TOKEN", token);
+            var response = await bob.Http.SendAsync(launch);
+
+            // The licence stand-in answers that there is no valid licence, and the portal, not in
+            // Development, refuses the launch.
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+            Assert.Contains("Licence valid: False", portal.PortalLog);
         }
 
         [Fact]
