@@ -104,7 +104,7 @@ namespace Security.Tests
                     var sw = Stopwatch.StartNew();
                     while (!p.WaitForExit(500) && sw.ElapsedMilliseconds < 60000)
                     {
-                        var box = ProductInstall.WaitForWindow("^(Error loading configuration|SETUP-M1)$", 2000);
+                        var box = ProductInstall.WaitForWindow("^(Error loading configuration|Decryption error)$", 2000);
                         if (box != null)
                             ProductInstall.PressKey(box, "Return");
                     }

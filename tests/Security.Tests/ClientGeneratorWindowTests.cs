@@ -164,11 +164,11 @@ namespace Security.Tests
             {
                 Click("^Expert$");
                 // One option a line, applied as one line.
-                Click("^V19-FORMAT$");
+                Click("^Format$");
                 Click("^Apply$");
                 Key("^OK$", "Return");
 
-                Click("^V19-RAW$");
+                Click("^Raw$");
                 Click(TextBelow, 20, 150);
                 Key(TextBelow, "ctrl+a");
                 Type(TextBelow, "-user carol -lock pc9 -timelimit 7");
@@ -182,7 +182,7 @@ namespace Security.Tests
                 Key(TextBelow, "ctrl+a");
                 Type(TextBelow, "carol");
                 Click("^Apply$");
-                Key("^V15-ERROR$", "Return");
+                Key("^Error$", "Return");
 
                 Assert.Equal("-user carol -lock pc9 -serial off -timelimit 7 -selectdisk all", Saved(install, "e.connect"));
                 ProductInstall.Terminate(p);
@@ -198,20 +198,20 @@ namespace Security.Tests
                 Directory.CreateDirectory(Path.Combine(install.Dir, "registry", "LocalMachine", "software", "softland", "novapdf 11"));
                 using (var p = install.Start(Exe))
                 {
-                    Click("^V19-DISKS$");
-                    Click("^V19-CLEAR$");
+                    Click("^Disks$");
+                    Click("^Clear$");
                     Click("^A:, B:, ");
                     Click("^B:$");
                     Click("^C:$");
                     Key("^C:$", "Escape");
-                    Click("^V19-PRINTERS$");
+                    Click("^Printers$");
                     // The Universal Printer's action and scaling are offered while C: is used.
-                    Click("^V19-PRINTONDEFAULTPRINTER$");
-                    Click("^V19-FITPAGESPRINTABLEAREA$");
+                    Click("^Print on the default printer$");
+                    Click("^Fit pages to the printable area$");
                     Assert.Equal("-lock off -serial off -disk on -selectdisk B:, C: -prt on -prtdefault on -pagescaling fit", Saved(install, "p.connect"));
 
                     // No disk chosen stays so when the client is opened again.
-                    Click("^V19-CLEAR$");
+                    Click("^Clear$");
                     Assert.Contains("-selectdisk -prt on", Saved(install, "none.connect"));
                     FileDialog("Open", Path.Combine(install.Dir, "clients", "none.connect"));
                     Assert.Contains("-selectdisk -prt on", Saved(install, "none2.connect"));
@@ -227,23 +227,23 @@ namespace Security.Tests
             using (var p = install.Start(Exe))
             {
                 Click("^Security$");
-                Click("^V19-LOCKONPCNAME$");
+                Click("^Lock on the PC name$");
                 Click("^" + System.Text.RegularExpressions.Regex.Escape(Environment.MachineName) + "$");
-                Key("^V19-LOCKONPCNAME$", "ctrl+a");
-                Type("^V19-LOCKONPCNAME$", "pc9");
-                Click("^V19-LOCKONSERIALNUMBER$");
+                Key("^Lock on the PC name$", "ctrl+a");
+                Type("^Lock on the PC name$", "pc9");
+                Click("^Lock on the disk serial number$");
                 // The serial number of the volume holding the program.
                 var serial = ProductInstall.Exec("xdotool", "getwindowname " + Find("^[0-9]+$", 0)).Trim();
-                Click("^V19-TIMELIMIT$");
-                Key("^V19-TIMELIMIT$", "Tab");
-                Type("^V19-TIMELIMIT$", "30");
-                Click("^V19-TARGETEDSERVERREMOTEDESKTOP$");
-                Key("^V19-TARGETEDSERVERREMOTEDESKTOP$", "Tab");
-                Type("^V19-TARGETEDSERVERREMOTEDESKTOP$", "gw.example");
+                Click("^Time limit$");
+                Key("^Time limit$", "Tab");
+                Type("^Time limit$", "30");
+                Click("^Targeted Remote Desktop server$");
+                Key("^Targeted Remote Desktop server$", "Tab");
+                Type("^Targeted Remote Desktop server$", "gw.example");
                 // Without a valid licence the load balancing stays open.
-                Click("^V19-USELOADBALANCING$");
-                Key("^V19-USELOADBALANCING$", "Tab");
-                Type("^V19-USELOADBALANCING$", "8443");
+                Click("^Use load balancing$");
+                Key("^Use load balancing$", "Tab");
+                Type("^Use load balancing$", "8443");
 
                 Assert.Equal("-lock pc9 -serial " + serial + " -timelimit 30 -gatewayhostname gw.example -useasrdg on -doloadbalancing 1 -portloadbalancing 8443 -selectdisk all", Saved(install, "s.connect"));
                 ProductInstall.Terminate(p);
