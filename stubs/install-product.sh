@@ -66,6 +66,7 @@ REGEDIT4
 "portsvce"=dword:$(printf %08x "${API_PORT:-19955}")
 REG
 # no Mono or Gecko installer for Wine: the portal brings its own runtime
-WINEDLLOVERRIDES="mscoree,mshtml=" wineboot -i >/dev/null 2>&1
+# the prefix's user folders (Desktop, Documents, ...) go to DIR/home, not the machine's own home
+HOME="$dir/home" WINEDLLOVERRIDES="mscoree,mshtml=" wineboot -i >/dev/null 2>&1
 wine regedit /S "$dir/install.reg" >/dev/null 2>&1
 wineserver -w

@@ -109,18 +109,23 @@ namespace Security.Tests
         {
             using (var install = new ProductInstall())
             {
-                // A 7-Zip that reports half of the work, then takes its time before doing it.
-                var sevenZip = Path.Combine(install.FilesPath, "applications", "7zip", "7z.exe");
-                File.WriteAllText(sevenZip, "#!/bin/sh\necho ' 50% 1 + d.txt'\nsleep 4\nexec 7z \"$@\"\n");
-                var folder = Path.GetDirectoryName(install.Server(Path.Combine("folderC", "d.txt"), "four"));
-                WriteList(install, "Download|" + folder);
+                // Random content, which the installation's 7-Zip takes a few seconds to compress.
+                var random = new System.Random();
+                var data = new byte[16 << 20];
+                for (int i = 0; i < 3; i++)
+                {
+                    random.NextBytes(data);
+                    File.WriteAllBytes(install.Server(Path.Combine("folderC", "f" + i + ".bin")), data);
+                }
+                WriteList(install, "Download|" + Path.Combine(install.Dir, "srv", "folderC"));
 
                 using (var p = install.Start(Exe))
                 {
-                    Assert.NotNull(ProductInstall.WaitForWindow(@"^Compressing folder folderC \(50%\)$"));
+                    Assert.NotNull(ProductInstall.WaitForWindow(@"^Compressing folder folderC \([1-9][0-9]?%\)$"));
                     Assert.True(p.WaitForExit(30000));
                 }
-                Assert.True(File.Exists(install.Client("WebFile/folderC.zip")));
+                using (var zip = ZipFile.OpenRead(install.Client("WebFile/folderC.zip")))
+                    Assert.Equal(3, zip.Entries.Count(e => e.Length == data.Length));
             }
         }
 

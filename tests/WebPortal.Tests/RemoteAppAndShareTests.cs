@@ -62,6 +62,7 @@ namespace WebPortal.Tests
 
             Assert.Equal("-server srv -port 3389", await portal.Http.GetStringAsync("/RemoteApp?v=2.0.0.0&id=0a1b2c"));
             Assert.Equal("UPDATE_REQUIRED", await portal.Http.GetStringAsync("/RemoteApp?v=1.5.0.0&id=0a1b2c"));
+            Assert.Contains("-custommessage \"A newer version of the RemoteApp plugin is available.\"", await portal.Http.GetStringAsync("/RemoteApp?v=1.5.0.0&id=0a1b2c&noupdate=2"));
         }
 
         [Fact]
@@ -111,7 +112,8 @@ namespace WebPortal.Tests
                 return await (await phone.PostAsync("/Session/ShareFile", content)).Content.ReadAsStringAsync();
             }
 
-            var desktop = Path.Combine(portal.Dir, "wine", "drive_c", "users", Environment.UserName, "Desktop");
+            // The Wine user's Desktop, which the stand-in installation links to its own home folder.
+            var desktop = Path.Combine(portal.Dir, "home");
             Assert.Contains("File shared successfully!", await Send(ssid, "note.txt"));
             Assert.Contains("File shared successfully!", await Send(ssid, "note.txt"));
             Assert.Equal("from the phone", File.ReadAllText(Path.Combine(desktop, "note.txt")));

@@ -7,8 +7,7 @@ namespace WebPortal.Tests
 {
     /// <summary>
     /// A second portal, pointed at the SAML identity provider stand-in (stubs/SamlIdP, started
-    /// with a certificate made here), in the Development environment: the licence stand-in
-    /// refuses, and the portal enforces two-factor sign-in only when licensed or in Development.
+    /// with a certificate made here).
     /// </summary>
     public class SamlPortal : Portal
     {
@@ -46,7 +45,6 @@ namespace WebPortal.Tests
 
         protected override (string, string)[] Settings => new[]
         {
-            ("ASPNETCORE_ENVIRONMENT", "Development"),
             ("Saml2__IdPMetadata", $"http://127.0.0.1:{IdPPort}/metadata"),
             ("Saml2__Issuer", "WebPortal"),
             ("Saml2__CertificateValidationMode", "None"),

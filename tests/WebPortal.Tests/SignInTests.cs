@@ -75,6 +75,10 @@ namespace WebPortal.Tests
             await browser.Post("/Account/AutoLogin", ("Domain", "WINEDOM"), ("Username", "bob"), ("Password", "secret"));
             Assert.Equal("/", browser.Location);
             Assert.True(browser.IsSignedIn);
+
+            browser = new Browser(portal.Port);
+            Assert.Contains("The Username field is required.", await browser.Post("/Account/AutoLogin", ("Domain", "WINEDOM"), ("Username", ""), ("Password", "secret")));
+            Assert.Equal(HttpStatusCode.OK, browser.Last.StatusCode);
         }
 
         [Fact]
@@ -178,6 +182,13 @@ namespace WebPortal.Tests
             await browser.Get("/Account/ResetPassword");
             Assert.Equal(HttpStatusCode.Unauthorized, browser.Last.StatusCode);
             Assert.Equal("Negotiate", Assert.Single(browser.Last.Headers.WwwAuthenticate).Scheme);
+
+            // The browser's NTLM negotiate message finds no credentials in Wine's SSPI: the
+            // unhandled error is shown on the portal's error page.
+            browser.Http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Negotiate", "TlRMTVNTUAABAAAAB4IIogAAAAAAAAAAAAAAAAAAAAAKAGFKAAAADw==");
+            var page = await browser.Get("/Account/ResetPassword");
+            Assert.Equal(HttpStatusCode.InternalServerError, browser.Last.StatusCode);
+            Assert.Contains("<p id=\"error-message\">An unexpected error occurred.</p>", page);
         }
     }
 }

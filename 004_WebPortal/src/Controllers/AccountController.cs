@@ -186,7 +186,7 @@ namespace WebPortal.Controllers
 
                 if (!ModelState.IsValid)
                 {
-                    return View(model);
+                    return View(nameof(Login), model);
                 }
 
                 if (env.IsDevelopment() && string.IsNullOrWhiteSpace(model.Login.Domain) && !string.IsNullOrWhiteSpace(settings.DevDomain))
@@ -300,7 +300,7 @@ namespace WebPortal.Controllers
                     if (!string.IsNullOrEmpty(validationErrorMessage))
                     {
                         ModelState.AddModelError("", Lang.Translate("V19", validationErrorMessage));
-                        return View(model);
+                        return View(nameof(Login), model);
                     }
 
                     if (!string.IsNullOrEmpty(resultActionName))
