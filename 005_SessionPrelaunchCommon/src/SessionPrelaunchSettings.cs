@@ -26,9 +26,9 @@ namespace SessionPrelaunch.Common
     {
         /// <summary>
         /// A named system mutex that serialises every read and write of the settings file across
-        /// processes. Every method must release it in finally.
+        /// processes of all sessions. Every method must release it in finally.
         /// </summary>
-        private const string MutexName = "73A20C98-258F-4D72-B012-2490BD42E78B";
+        private const string MutexName = "Global\\73A20C98-258F-4D72-B012-2490BD42E78B";
         private const string SettingsFileName = "sessionprelaunchsettings.ini";
 
         static readonly ILog log = LogManager.GetLogger("SessionPrelaunchSettings");

@@ -92,7 +92,7 @@ namespace SessionPrelaunch.Common
             {
                 // The machine's own name selects the local SAM. Any other value is resolved as a
                 // domain.
-                using (PrincipalContext ctx = new PrincipalContext(Environment.MachineName.Equals(domain) ? ContextType.Machine : ContextType.Domain, domain))
+                using (PrincipalContext ctx = new PrincipalContext(Environment.MachineName.Equals(domain, StringComparison.OrdinalIgnoreCase) ? ContextType.Machine : ContextType.Domain, domain))
                 {
                     GroupPrincipal groupObject = new GroupPrincipal(ctx, groupname);
                     try
@@ -123,7 +123,7 @@ namespace SessionPrelaunch.Common
                     }
                     finally
                     {
-                        groupObject.Dispose();
+                        groupObject?.Dispose();
                     }
                 }
             }
@@ -197,9 +197,9 @@ namespace SessionPrelaunch.Common
                 nearestPrelaunchBefore = nextTimeUsers.First().PrelaunchTime;
             }
             DateTime nearest = nearestPrelaunchBefore;
-            // Full DateTime equality is used here, so the same hour and minute stamped on a
-            // different day does not match the chosen time.
-            return users.Where(x => x.PrelaunchTime.Equals(nearest)).Union(alwaysPrelaunchUsers).ToList();
+            // Times of day are compared by hour and minute, as the sort above, so the same time
+            // stamped on a different day matches the chosen time.
+            return users.Where(x => (x.PrelaunchTime.Hour * 60 + x.PrelaunchTime.Minute) == (nearest.Hour * 60 + nearest.Minute)).Union(alwaysPrelaunchUsers).ToList();
         }
 
         /// <summary>

@@ -45,6 +45,19 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void MembersAtTheNearestTimeOfDayArePrelaunchedTogetherWhateverTheDayOfTheirTime()
+        {
+            var bob = new SessionPrelaunchMember("DOM\\Bob", MemberType.User, "07:30", false);
+            var ann = new SessionPrelaunchMember("DOM\\Ann", MemberType.User, "09:00", false);
+            ann.SetPrelaunchBefore(DateTime.Today.AddDays(-1).AddHours(7).AddMinutes(30));
+
+            var chosen = Utils.GetNearestPrelaunchBeforeUsers(new[] { bob, ann }.ToList(), out DateTime nearest);
+
+            Assert.Equal(new[] { "DOM\\Bob", "DOM\\Ann" }, chosen.Select(m => m.DomainName));
+            Assert.Equal("07:30", nearest.ToString("HH:mm"));
+        }
+
+        [Fact]
         public void AccountNamesAreFormattedAsCredentialTargets()
         {
             Assert.Equal("DOM\\Bob", SessionPrelaunchMember.GetFormattedDomainName("dom\\Bob"));

@@ -159,10 +159,6 @@ namespace SendToClientManager
                     log.Error("An error occured while copying file.");
                     log.Error(ex);
                 }
-                finally
-                {
-                    Close();
-                }
             }
         }
 
@@ -226,6 +222,7 @@ namespace SendToClientManager
             }
 
             // Copy depending if it's folder or file
+            string tempFile = null;
             try
             {
                 if (Directory.Exists(pathOnRemote))
@@ -237,7 +234,7 @@ namespace SendToClientManager
                     Directory.CreateDirectory(SendToClientManager.tempFilesPath);
                     // The archive is built in the session temp folder and moved only when 7-Zip
                     // has finished. No partial archive appears at the destination.
-                    var tempFile = Path.Combine(SendToClientManager.tempFilesPath, GetTempName());
+                    tempFile = Path.Combine(SendToClientManager.tempFilesPath, GetTempName());
                     var compress = new _7zipHelper();
                     var lastZipProgressionPercentage = 0;
                     compress.ProgressChanged += (percent) =>
@@ -296,6 +293,9 @@ namespace SendToClientManager
             {
                 log.Error("An error occured while copying file: ");
                 log.Error(ex);
+                // An archive that could not be moved to its destination is not left in the temp folder.
+                if (tempFile != null)
+                    File.Delete(tempFile);
             }
             // Final progress has to be sent if every ProgressChanged from 7z lib is aggregated to be under a 1%
             if (remainingProgressionPercentage > 0)
@@ -358,8 +358,7 @@ namespace SendToClientManager
         // When Copy complete, close window
         private void backgroundWorkerCopy_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Also closes the window on the cancelled-custom path, where DoWork does not call
-            // Close.
+            // Runs on the UI thread after DoWork, on every path, including the cancelled-custom one.
             Close();
         }
 

@@ -35,8 +35,10 @@ namespace SendToClientManager
         /// </summary>
         internal static bool isFileDownloadListEmpty()
         {
-            log.Error("Download list file is empty or doesn't exist.");
-            return !File.Exists(downloadListFilePath) || new FileInfo(downloadListFilePath).Length == 0;
+            bool isEmpty = !File.Exists(downloadListFilePath) || new FileInfo(downloadListFilePath).Length == 0;
+            if (isEmpty)
+                log.Error("Download list file is empty or doesn't exist.");
+            return isEmpty;
         }
 
         /// <summary>
@@ -122,6 +124,8 @@ namespace SendToClientManager
             {
                 customPath = fbd.SelectedPath;
             }
+            fbd.Dispose();
+            yourParentForm.Dispose();
             return customPath;
         }
 
