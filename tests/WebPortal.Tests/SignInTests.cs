@@ -173,6 +173,24 @@ namespace WebPortal.Tests
         }
 
         [Fact]
+        public async Task ASignInIsRefusedWhileTheTwoFactorSettingsCannotBeRead()
+        {
+            // A key given twice: whether the user needs a second factor cannot be told.
+            var settings = Path.Combine(portal.InstallPath, "UserDesktop", "files", "twofactorsettings.ini");
+            File.WriteAllText(settings, "[Global]\nEnabled=yes\nEnabled=yes\n");
+            try
+            {
+                var browser = new Browser(portal.Port);
+                Assert.Contains("An unexpected error occurred.", await browser.SignIn("WINEDOM", "frank", "secret"));
+                Assert.False(browser.IsSignedIn);
+            }
+            finally
+            {
+                File.Delete(settings);
+            }
+        }
+
+        [Fact]
         public async Task WindowsSignInIsOfferedToThisMachineButWineCannotCompleteIt()
         {
             // A browser on this machine is offered Windows sign-in (Negotiate). Wine's SSPI has no

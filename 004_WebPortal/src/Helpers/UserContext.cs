@@ -51,7 +51,7 @@ namespace WebPortal.Helpers
         /// <param name="isBypassTwoFaForLocalNetwork"></param>
         /// <param name="action"></param>
         /// <param name="errorMessageKey"></param>
-        /// <returns>true if two factor handling applies to the user, false otherwise</returns>
+        /// <returns>true if two factor handling applies to the user or failed (errorMessageKey then set), false otherwise</returns>
         internal static bool HandleTwoFactorAuthentication(AuthenticatedUser authenticatedUser, bool isDevelopment, 
             bool isTwoFaLicenseValid, bool isBypassTwoFaForLocalNetwork,
             out string action, out string errorMessageKey)
@@ -97,7 +97,8 @@ namespace WebPortal.Helpers
             catch (Exception ex)
             {
                 log.Error($"An error occurred during 2FA handling for user {authenticatedUser.DomainLogin}", ex);
-                return false;
+                errorMessageKey = "WebPortalUnexpectedError";
+                return true;
             }
         }
 
