@@ -62,6 +62,15 @@ namespace WebPortal.Tests
                 Assert.NotEqual("text/evil", response.Content.Headers.ContentType?.MediaType);
             }
 
+            // The file may name them in any case.
+            File.WriteAllText(Path.Combine(portal.InstallPath, "Clients", "webserver", "headers.bin"), "access-control-allow-origin=https://portal.example\ncontent-type=text/evil\n");
+            foreach (var path in new[] { "/healthz", "/healthz?ReturnUrl=/x" })
+            {
+                var response = await portal.Http.GetAsync(path);
+                Assert.Equal("https://portal.example", Assert.Single(response.Headers.GetValues("Access-Control-Allow-Origin")));
+                Assert.NotEqual("text/evil", response.Content.Headers.ContentType?.MediaType);
+            }
+
             // Without an origin in the file, the portal allows its own.
             File.WriteAllText(Path.Combine(portal.InstallPath, "Clients", "webserver", "headers.bin"), "X-Frame-Options=DENY\n");
             Assert.Equal("https://localhost", Assert.Single((await portal.Http.GetAsync("/healthz")).Headers.GetValues("Access-Control-Allow-Origin")));

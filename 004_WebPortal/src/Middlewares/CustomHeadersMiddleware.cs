@@ -43,7 +43,7 @@ namespace WebPortal.Middlewares
 
                     // Content-Type is never taken from the file, so the response keeps the type
                     // set by the action.
-                    if (headerName.StartsWith("Content-Type"))
+                    if (headerName.StartsWith("Content-Type", StringComparison.OrdinalIgnoreCase))
                     {
                         continue;
                     }
@@ -65,16 +65,16 @@ namespace WebPortal.Middlewares
                         continue;
                     }
 
-                    if (headerName.StartsWith("Access-Control-Allow-Origin"))
+                    if (headerName.StartsWith("Access-Control-Allow-Origin", StringComparison.OrdinalIgnoreCase))
                     {
                         allowOriginPresent = true;
                     }
                 }
 
-                // A default origin is added only when the file supplies none.
+                // A default origin is added only when the file or the response supplies none.
                 if (!allowOriginPresent)
                 {
-                    context.Response.Headers.Add("Access-Control-Allow-Origin", "https://localhost");
+                    context.Response.Headers.TryAdd("Access-Control-Allow-Origin", "https://localhost");
                 }
 
                 return Task.CompletedTask;
