@@ -96,11 +96,8 @@ internal class Program
             });
             builder.Services.Configure<ForwardedHeadersOptions>(options =>
             {
+                // Accepted only from the known proxies, by default this machine's (loopback)
                 options.ForwardedHeaders = ForwardedHeaders.XForwardedFor | ForwardedHeaders.XForwardedProto;
-
-                // Clear proxy restrictions so forwarded headers are accepted from any upstream proxy
-                options.KnownProxies.Clear();
-                options.KnownNetworks.Clear();
             });
 
             builder.Services.AddAuthentication(options => {

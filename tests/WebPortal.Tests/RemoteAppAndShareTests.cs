@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Http.Headers;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -122,6 +124,23 @@ namespace WebPortal.Tests
             Assert.Contains("Unauthorized file extension", await Send(ssid, "tool.exe"));
             Assert.Contains("Invalid session identifier.", await Send(Guid.NewGuid().ToString(), "other.txt"));
             Assert.False(File.Exists(Path.Combine(desktop, "tool.exe")) || File.Exists(Path.Combine(desktop, "other.txt")));
+        }
+
+        [Fact]
+        public async Task TheSharePageLogsTheForwardedAddressOnlyFromAProxyOnThisMachine()
+        {
+            // A client elsewhere is played by this machine's network address (if it has one).
+            var address = NetworkInterface.GetAllNetworkInterfaces().SelectMany(i => i.GetIPProperties().UnicastAddresses).Select(a => a.Address)
+                .FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
+            foreach (var (host, forwardedFor, logged) in new[] { ("127.0.0.1", "203.0.113.7", "203.0.113.7"), (address?.ToString(), "203.0.113.8", address?.ToString()) })
+            {
+                if (host == null)
+                    continue;
+                var client = new HttpClient { BaseAddress = new Uri($"http://{host}:{portal.Port}") };
+                client.DefaultRequestHeaders.Add("X-Forwarded-For", forwardedFor);
+                await client.GetAsync("/Session/ShareFile");
+                Assert.EndsWith(logged, portal.PortalLog.Split('\n').Last(l => l.Contains("Received empty request to ShareFile from IP")).TrimEnd());
+            }
         }
     }
 }
