@@ -41,7 +41,7 @@ internal class Program
     private static void Main(string[] args)
     {
         // Setup log4net early for startup logging
-        XmlConfigurator.ConfigureAndWatch(new FileInfo("log4net.config"));
+        XmlConfigurator.ConfigureAndWatch(new FileInfo(Path.Combine(AppContext.BaseDirectory, "log4net.config")));
         var log = LogManager.GetLogger("Program");
 
         try
@@ -287,7 +287,7 @@ internal class Program
                 options.Filters.Add<ApiExceptionFilter>();
             });
 
-            builder.Services.ConfigureApplicationCookie(options =>
+            builder.Services.Configure<CookieAuthenticationOptions>(CookieAuthenticationDefaults.AuthenticationScheme, options =>
             {
                 try
                 {

@@ -38,7 +38,7 @@ namespace WebPortal.Middlewares
                     }
                 }
 
-                var newUrl = request.Path + updatedQueryString;
+                var newUrl = request.PathBase + request.Path + updatedQueryString;
 
                 // A temporary (302) redirect. The next request has no ReturnUrl, so the redirect
                 // is not repeated.
