@@ -949,8 +949,8 @@ namespace WebPortal.Controllers
         private (string, string, int, bool,bool, bool) GetServerInfo(string username, ApplicationAssignment? selectedApp = null)
         {
             // The defaults point back at this portal, with the request scheme and host and the
-            // product RDP port. They are what the caller gets when no server is found, or when any
-            // step below throws.
+            // product RDP port. They are what the caller gets when no server is found; a step
+            // below that throws is logged and the exception reaches the caller.
             string serverUrl = $"{Request.Scheme}://{Request.Host}",
                 hostname = Request.Host.ToString();
             int port = Product.RdpPort;
@@ -1006,8 +1006,7 @@ namespace WebPortal.Controllers
                     else
                     {
                         // This is cleared before the port is parsed. If int.Parse throws, the
-                        // caller gets isLocalServer false, the updated serverUrl and hostname, and
-                        // the default port.
+                        // exception reaches the caller, not these half-updated values.
                         isLocalServer = false;
                         logger.LogDebug("Retrieved the following servers{0}{1}", Environment.NewLine, JsonConvert.SerializeObject(serverUris));
 
@@ -1029,8 +1028,8 @@ namespace WebPortal.Controllers
                             // Hostname.
                             serverUrl = Request.Scheme + "://" + serverUris[0].ProcessedHostname;
                             hostname = serverUris[0].Hostname;
-                            // A non-numeric port throws FormatException, which is caught below and
-                            // logged.
+                            // A non-numeric port throws FormatException, which is logged below and
+                            // rethrown.
                             port = int.Parse(serverUris[0].Port);
                             isUsingReverseProxiedHostname = true;
                         }
@@ -1052,10 +1051,12 @@ namespace WebPortal.Controllers
             catch (FormatException e)
             {
                 logger.LogError(e, "Invalid server configuration format for user {username}", username);
+                throw;
             }
             catch (Exception e)
             {
                 logger.LogError(e, "Failed to fetch server information for user {username}", username);
+                throw;
             }
 
             // Tuple order: URL, hostname, port, reverse-proxied flag, backend-unavailable flag,

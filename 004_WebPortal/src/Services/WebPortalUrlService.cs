@@ -172,19 +172,20 @@ namespace WebPortal.Services
                 };
 
                 using var process = Process.Start(startInfo);
+                // Both outputs are read while the tool runs, so it never waits on a full pipe.
+                var stdOutTask = process!.StandardOutput.ReadToEndAsync();
+                var stdErrTask = process.StandardError.ReadToEndAsync();
                 // Blocks for up to 30 s. A process that is still running after that is killed and
                 // counted as a failure.
-                if (!process!.WaitForExit(AdminToolTimeoutMilliseconds))
+                if (!process.WaitForExit(AdminToolTimeoutMilliseconds))
                 {
                     process.Kill();
                     details = "timeout";
                     return false;
                 }
 
-                // Both outputs are read only after exit, so a tool that fills a redirected pipe
-                // can stall until the timeout.
-                var stdOut = process.StandardOutput.ReadToEnd();
-                var stdErr = process.StandardError.ReadToEnd();
+                var stdOut = stdOutTask.Result;
+                var stdErr = stdErrTask.Result;
 
                 if (process.ExitCode != 0)
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 using WebPortal.Common.Helpers;
 using WebPortal.Common.Models;
 using Langs = Api;
@@ -148,6 +149,7 @@ namespace WebPortal.ViewModels
     public class LoginViewModel : LayoutViewModel
     {
         public LoginData Login { get; set; } = new LoginData();
+        [BindNever]
         public bool IsWindowsUserFirstLogon { get; set; }
 
         public bool IsPreview { get; set; }
