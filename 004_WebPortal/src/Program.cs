@@ -41,7 +41,7 @@ internal class Program
     private static void Main(string[] args)
     {
         // Setup log4net early for startup logging
-        XmlConfigurator.ConfigureAndWatch(new FileInfo("log4net.config"));
+        XmlConfigurator.ConfigureAndWatch(new FileInfo(Path.Combine(AppContext.BaseDirectory, "log4net.config")));
         var log = LogManager.GetLogger("Program");
 
         try
@@ -96,11 +96,8 @@ internal class Program
             });
             builder.Services.Configure<ForwardedHeadersOptions>(options =>
             {
+                // Accepted only from the known proxies, by default this machine's (loopback)
                 options.ForwardedHeaders = ForwardedHeaders.XForwardedFor | ForwardedHeaders.XForwardedProto;
-
-                // Clear proxy restrictions so forwarded headers are accepted from any upstream proxy
-                options.KnownProxies.Clear();
-                options.KnownNetworks.Clear();
             });
 
             builder.Services.AddAuthentication(options => {
@@ -290,7 +287,7 @@ internal class Program
                 options.Filters.Add<ApiExceptionFilter>();
             });
 
-            builder.Services.ConfigureApplicationCookie(options =>
+            builder.Services.Configure<CookieAuthenticationOptions>(CookieAuthenticationDefaults.AuthenticationScheme, options =>
             {
                 try
                 {
