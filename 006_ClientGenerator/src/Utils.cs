@@ -94,6 +94,7 @@ namespace ClientGenerator
                 Process process = Process.Start(new ProcessStartInfo("nslookup") { Arguments = "-q=PTR " + publicIP.ToString(), RedirectStandardOutput = true, UseShellExecute = false, CreateNoWindow = true, ErrorDialog = false, WindowStyle = ProcessWindowStyle.Hidden });
 
                 string cmdOutput = "";
+                using (process)
                 using (StreamReader stdout = process.StandardOutput)
                 {
                     cmdOutput = stdout.ReadToEnd();
@@ -125,6 +126,7 @@ namespace ClientGenerator
                         }
                         catch { }
                     }
+                    testWebClient.Dispose();
                 }
             }
             return (fqdn, port);
@@ -232,6 +234,7 @@ namespace ClientGenerator
                         if (winStationKeyName != "Console" && winStationName != Utils.MelvoVoWinStationName)
                             winStationName = winStationKeyName;
                     }
+                    readKey.Close();
                 }
             }
 

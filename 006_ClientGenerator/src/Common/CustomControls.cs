@@ -21,12 +21,12 @@ namespace Common
 
 		public int BorderRadius
 		{
-			get { return Common.Helpers.HighDpiHelper.Convert(borderRadius); }
+			get { return borderRadius; }
 			set
 			{
 				// Negative values are clamped to 0, and a radius of 0 makes GetRoundedPath produce
 				// a plain rectangle.
-				borderRadius = HighDpiHelper.Convert(Math.Max(0, value));
+				borderRadius = Math.Max(0, value);
 				Invalidate();
 				// The corners come from the window Region, so it must be rebuilt as well as
 				// repainted.
@@ -36,10 +36,10 @@ namespace Common
 
 		public int BorderSize
 		{
-			get { return Common.Helpers.HighDpiHelper.Convert(borderSize); }
+			get { return borderSize; }
 			set
 			{
-				borderSize = HighDpiHelper.Convert(Math.Max(0, value));
+				borderSize = Math.Max(0, value);
 				Invalidate();
 			}
 		}
@@ -58,12 +58,13 @@ namespace Common
 			BackColor = Color.Transparent;
 		}
 		/// <summary>
-		/// Builds a clockwise path of four quarter arcs, each in a box of twice the radius. For
-		/// radius 10 on a 100x40 rect, the boxes sit at (0,0), (80,0), (80,20) and (0,20).
+		/// Builds a clockwise path of four quarter arcs, each in a box of twice the radius scaled to
+		/// the screen. For radius 10 on a 100x40 rect at 96 dpi, the boxes sit at (0,0), (80,0),
+		/// (80,20) and (0,20).
 		/// </summary>
 		private GraphicsPath GetRoundedPath(Rectangle rect, int radius)
 		{
-			int diameter = radius * 2;
+			int diameter = HighDpiHelper.Convert(radius) * 2;
 			var path = new GraphicsPath();
 
 			if (radius > 0)
@@ -142,7 +143,7 @@ namespace Common
 				using (var path2 = GetRoundedPath(new Rectangle(CheckboxCorrector , CheckboxCorrector, Width, Height), borderRadius))
 				{
 					// Inset keeps the stroke inside the path, so the clip region does not cut it.
-					using (var p = new Pen(ForeColor, borderSize) { Alignment = PenAlignment.Inset })
+					using (var p = new Pen(ForeColor, HighDpiHelper.Convert(borderSize)) { Alignment = PenAlignment.Inset })
 					using (var b = new SolidBrush(BackColor))
 					using (var b2 = new SolidBrush(Color.FromArgb(15, 0, 0, 0)))
 					{
@@ -232,10 +233,10 @@ namespace Common
 
 		public int BorderRadius
 		{
-			get { return Common.Helpers.HighDpiHelper.Convert(borderRadius); }
+			get { return borderRadius; }
 			set
 			{
-				borderRadius = HighDpiHelper.Convert(Math.Max(0, value));
+				borderRadius = Math.Max(0, value);
 				Invalidate();
 				UpdateRegion();
 			}
@@ -243,10 +244,10 @@ namespace Common
 
 		public int BorderSize
 		{
-			get { return Common.Helpers.HighDpiHelper.Convert(borderSize); }
+			get { return borderSize; }
 			set
 			{
-				borderSize = HighDpiHelper.Convert(Math.Max(0, value));
+				borderSize = Math.Max(0, value);
 				Invalidate();
 			}
 		}
@@ -266,7 +267,7 @@ namespace Common
 		}
 		private GraphicsPath GetRoundedPath(Rectangle rect, int radius)
 		{
-			int diameter = radius * 2;
+			int diameter = HighDpiHelper.Convert(radius) * 2;
 			var path = new GraphicsPath();
 
 			if (radius > 0)
@@ -341,7 +342,7 @@ namespace Common
 			{
 				using (var path2 = GetRoundedPath(new Rectangle(CheckboxCorrector, CheckboxCorrector, Width, Height), borderRadius))
 				{
-					using (var p = new Pen(ForeColor, borderSize) { Alignment = PenAlignment.Inset })
+					using (var p = new Pen(ForeColor, HighDpiHelper.Convert(borderSize)) { Alignment = PenAlignment.Inset })
 					using (var b = new SolidBrush(BackColor))
 					using (var b2 = new SolidBrush(Color.FromArgb(15, 0, 0, 0)))
 					{
@@ -553,11 +554,17 @@ namespace Common
 		/// <summary>
 		/// Unlike the panels, radius here is the size of each arc's bounding box, so it acts as a
 		/// diameter. The right and bottom edges are rect.Width and rect.Height used as coordinates,
-		/// so a rect starting at (2,2) with width 100 still ends at x=100.
+		/// so a rect starting at (2,2) with width 100 still ends at x=100. A radius of 0 or less
+		/// gives that rectangle with square corners.
 		/// </summary>
 		private GraphicsPath GetFigurePath(RectangleF rect, float radius)
 		{
 			GraphicsPath path = new GraphicsPath();
+			if (radius <= 0)
+			{
+				path.AddRectangle(RectangleF.FromLTRB(rect.X, rect.Y, rect.Width, rect.Height));
+				return path;
+			}
 			path.StartFigure();
 			if (SquareSide == SquareSideOption.Left)
 			{
@@ -626,6 +633,7 @@ namespace Common
 			// disabled button gets flat grey, and a hovered one gets the theme's HoverColor.
 			if (!MouseInside || Cursor == Cursors.Default)
 			{ 
+				ColorToUse.Dispose();
 				if (Enabled)
 				{ 
 					// The two Transparent end colours are placeholders that InterpolationColors
@@ -690,6 +698,7 @@ namespace Common
 					}
 				}
 			}
+			ColorToUse.Dispose();
 			// Text and image are drawn after the shapes so the fill does not cover them.
 			DrawImageAndText(pevent.Graphics);
 			pevent.Dispose();
