@@ -22,6 +22,9 @@ namespace Api
 
         IniParser.FileIniDataParser parser;
         internal IniData Data;
+        // The sections and keys as last read from or written to the file, so that Write can tell
+        // what was removed in memory since.
+        IniData loadedData;
 
         /// <summary>
         /// AutoIt's backslash escape handler (EscapeX) operates on quoted substrings only: when the starting
@@ -260,6 +263,7 @@ namespace Api
                     throw new Exception("Failed to parse 'AppControl.ini' file");
                 }
             }
+            loadedData = (IniData)Data.Clone();
         }
 
         /// <summary>
@@ -382,27 +386,35 @@ namespace Api
             string backupPath = _appControlIniFilePath + ".bak";
 
             // Escape cmdline keys at the point of disk write so that AutoIt's IniRead + EscapeX
-            // cmdline handling always receives the already-escaped form.
+            // cmdline handling always receives the already-escaped form; memory gets the
+            // unescaped form back whether or not the write succeeds.
             EscapeAllCmdLines();
-            WithGlobalMutex(() =>
+            try
             {
-                try
+                WithGlobalMutex(() =>
                 {
-                    parser.WriteFile(tempFilePath, Data, Encoding.Unicode);
-                    if (File.Exists(_appControlIniFilePath))
-                        File.Replace(tempFilePath, _appControlIniFilePath, backupPath, true);
-                    else
-                        File.Move(tempFilePath, _appControlIniFilePath);
-                }
-                finally
-                {
-                    // Removes the temp file if the swap failed part way; errors while deleting are
-                    // ignored so the original exception propagates.
-                    if (File.Exists(tempFilePath))
-                        try { File.Delete(tempFilePath); } catch { }
-                }
-            });
-            UnescapeAllCmdLines();
+                    try
+                    {
+                        parser.WriteFile(tempFilePath, Data, Encoding.Unicode);
+                        if (File.Exists(_appControlIniFilePath))
+                            File.Replace(tempFilePath, _appControlIniFilePath, backupPath, true);
+                        else
+                            File.Move(tempFilePath, _appControlIniFilePath);
+                    }
+                    finally
+                    {
+                        // Removes the temp file if the swap failed part way; errors while deleting are
+                        // ignored so the original exception propagates.
+                        if (File.Exists(tempFilePath))
+                            try { File.Delete(tempFilePath); } catch { }
+                    }
+                });
+            }
+            finally
+            {
+                UnescapeAllCmdLines();
+            }
+            loadedData = (IniData)Data.Clone();
         }
 
         internal void PerformWriteOperation()
@@ -416,11 +428,11 @@ namespace Api
         private DialogResult ShowError(string message, string title)
         {
             // Any loaded assembly whose name contains "test" switches to console output and an
-            // automatic Retry result instead of a dialog.
+            // automatic Cancel result instead of a dialog, as no one is there to retry.
             if (AppDomain.CurrentDomain.GetAssemblies().Any(a => a.FullName.ToLowerInvariant().Contains("test")))
             {
                 Console.WriteLine($"[ERROR] {title}: {message}");
-                return DialogResult.Retry;
+                return DialogResult.Cancel;
             }
             return MessageBox.Show(
                    message,
@@ -445,8 +457,7 @@ namespace Api
                         // Save current in-memory data snapshot
                         var currentChanges = new Dictionary<string, Dictionary<string, string>>();
                         // Snapshots every key of every in-memory section so they can be laid over
-                        // the freshly reloaded file. Sections removed only in memory are not part
-                        // of the snapshot and so stay on disk after the reload.
+                        // the freshly reloaded file.
                         foreach (var section in Data.Sections)
                         {
                             currentChanges[section.SectionName] = new Dictionary<string, string>();
@@ -469,6 +480,21 @@ namespace Api
                             foreach (var kvp in currentChanges[sectionName])
                             {
                                 Data[sectionName][kvp.Key] = kvp.Value;
+                            }
+                        }
+
+                        // Remove the sections and keys removed in memory since the file was read
+                        foreach (var section in loadedData.Sections)
+                        {
+                            if (!currentChanges.ContainsKey(section.SectionName))
+                            {
+                                Data.Sections.RemoveSection(section.SectionName);
+                                continue;
+                            }
+                            foreach (var key in section.Keys)
+                            {
+                                if (!currentChanges[section.SectionName].ContainsKey(key.KeyName))
+                                    Data[section.SectionName].RemoveKey(key.KeyName);
                             }
                         }
 
@@ -635,8 +661,8 @@ namespace Api
 
         /// <summary>
         /// Moves the listed sections as a block before or after section N by rewriting raw lines;
-        /// direction -1 places the moved block first, 1 places it after the skipped sections. Any
-        /// error is swallowed and the file is left unchanged.
+        /// direction -1 places the moved block first, 1 places it after the skipped sections. An
+        /// error leaves the file unchanged and reaches the caller.
         /// </summary>
         internal static void PerformReorder(string filePath, List<string> sectionNamesToMove, int N, int direction)
         {
@@ -646,136 +672,143 @@ namespace Api
                 {
                     string tempFilePath = filePath + ".reorder.tmp";
                     string backupPath = filePath + ".reorder.bak";
-                    try
+                    WithGlobalMutex(() =>
                     {
-                        // Zi is the number of sections to move; the block is emitted once all of
-                        // them have been collected.
-                        int Zi = sectionNamesToMove.Count;
-                        string[] lines = System.IO.File.ReadAllLines(filePath);
-                        StringBuilder sboutput = new StringBuilder();
-                        HashSet<string> sectionsFound = new HashSet<string>();
-                        StringBuilder sbmovebefore = new StringBuilder();
-                        StringBuilder sbmoveafter = new StringBuilder();
-
-                        int ii = 0;
-                        bool header = false;
-                        bool movebefore = false;
-                        bool moveafter = false;
-                        bool skip = false;
-                        bool isdone = false;
-
-                        foreach (string sLine in lines)
+                        try
                         {
-                            if (IsAppSectionHeader(sLine))
-                            {
-                                ii++;
-                                header = false;
-                                movebefore = false;
-                                moveafter = false;
-                            }
+                            // Zi is the number of sections to move; the block is emitted once all of
+                            // them have been collected.
+                            int Zi = sectionNamesToMove.Count;
+                            string[] lines = System.IO.File.ReadAllLines(filePath);
+                            StringBuilder sboutput = new StringBuilder();
+                            HashSet<string> sectionsFound = new HashSet<string>();
+                            StringBuilder sbmovebefore = new StringBuilder();
+                            StringBuilder sbmoveafter = new StringBuilder();
 
-                            if (header || isdone)
+                            int ii = 0;
+                            bool header = false;
+                            bool movebefore = false;
+                            bool moveafter = false;
+                            bool skip = false;
+                            bool isdone = false;
+
+                            foreach (string sLine in lines)
                             {
-                                sboutput.AppendLine(sLine);
-                            }
-                            else if (movebefore)
-                            {
-                                sbmovebefore.AppendLine(sLine);
-                            }
-                            else if (moveafter)
-                            {
-                                sbmoveafter.AppendLine(sLine);
-                            }
-                            else if (ii <= 5)
-                            {
-                                header = true;
-                                sboutput.AppendLine(sLine);
-                            }
-                            else
-                            {
-                                string sectionName = "App" + ii;
-                                // Each section name is taken at most once, even when the file
-                                // contains it twice.
-                                if (sectionNamesToMove.Contains(sectionName) && !sectionsFound.Contains(sectionName))
+                                if (IsAppSectionHeader(sLine))
                                 {
-                                    sectionsFound.Add(sectionName);
+                                    ii++;
+                                    header = false;
+                                    movebefore = false;
+                                    moveafter = false;
+                                }
+
+                                if (header || isdone)
+                                {
+                                    sboutput.AppendLine(sLine);
+                                }
+                                else if (movebefore)
+                                {
                                     sbmovebefore.AppendLine(sLine);
-                                    movebefore = true;
+                                }
+                                else if (moveafter)
+                                {
+                                    sbmoveafter.AppendLine(sLine);
+                                }
+                                else if (ii <= 5)
+                                {
+                                    header = true;
+                                    sboutput.AppendLine(sLine);
                                 }
                                 else
                                 {
-                                    if (ii == N)
+                                    string sectionName = "App" + ii;
+                                    // Each section name is taken at most once, even when the file
+                                    // contains it twice.
+                                    if (sectionNamesToMove.Contains(sectionName) && !sectionsFound.Contains(sectionName))
                                     {
-                                        skip = true;
-                                    }
-                                    if (skip)
-                                    {
-                                        if (Zi.Equals(sectionsFound.Count))
-                                        {
-                                            if (direction == -1)
-                                            {
-                                                sboutput.Append(sbmovebefore);
-                                                sboutput.Append(sbmoveafter);
-                                            }
-                                            else if (direction == 1)
-                                            {
-                                                // Moving down with N itself as the stop line keeps N
-                                                // in place and copies the rest unchanged.
-                                                if (ii == N)
-                                                {
-                                                    header = true;
-                                                    sboutput.AppendLine(sLine);
-                                                    continue;
-                                                }
-                                                sboutput.Append(sbmoveafter);
-                                                sboutput.Append(sbmovebefore);
-                                            }
-                                            sboutput.AppendLine(sLine);
-                                            isdone = true;
-                                        }
-                                        else
-                                        {
-                                            sbmoveafter.AppendLine(sLine);
-                                            moveafter = true;
-                                        }
+                                        sectionsFound.Add(sectionName);
+                                        sbmovebefore.AppendLine(sLine);
+                                        movebefore = true;
                                     }
                                     else
                                     {
-                                        header = true;
-                                        sboutput.AppendLine(sLine);
+                                        if (ii == N)
+                                        {
+                                            skip = true;
+                                        }
+                                        if (skip)
+                                        {
+                                            if (Zi.Equals(sectionsFound.Count))
+                                            {
+                                                if (direction == -1)
+                                                {
+                                                    sboutput.Append(sbmovebefore);
+                                                    sboutput.Append(sbmoveafter);
+                                                }
+                                                else if (direction == 1)
+                                                {
+                                                    // Moving down with N itself as the stop line keeps N
+                                                    // in place and copies the rest unchanged.
+                                                    if (ii == N)
+                                                    {
+                                                        header = true;
+                                                        sboutput.AppendLine(sLine);
+                                                        continue;
+                                                    }
+                                                    sboutput.Append(sbmoveafter);
+                                                    sboutput.Append(sbmovebefore);
+                                                }
+                                                sboutput.AppendLine(sLine);
+                                                isdone = true;
+                                            }
+                                            else
+                                            {
+                                                sbmoveafter.AppendLine(sLine);
+                                                moveafter = true;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            header = true;
+                                            sboutput.AppendLine(sLine);
+                                        }
                                     }
                                 }
                             }
-                        }
 
-                        // If the stop point was never reached, the collected blocks are appended
-                        // at the end in the order chosen by direction.
-                        if (!isdone)
+                            // If the stop point was never reached, the collected blocks are appended
+                            // at the end in the order chosen by direction.
+                            if (!isdone)
+                            {
+                                if (direction == -1)
+                                {
+                                    sboutput.Append(sbmovebefore);
+                                    sboutput.Append(sbmoveafter);
+                                }
+                                else if (direction == 1)
+                                {
+                                    sboutput.Append(sbmoveafter);
+                                    sboutput.Append(sbmovebefore);
+                                }
+                            }
+
+                            // Write atomically
+                            File.WriteAllText(tempFilePath, sboutput.ToString(), Encoding.Unicode);
+                            File.Replace(tempFilePath, filePath, backupPath, true);
+                        }
+                        finally
                         {
-                            if (direction == -1)
-                            {
-                                sboutput.Append(sbmovebefore);
-                                sboutput.Append(sbmoveafter);
-                            }
-                            else if (direction == 1)
-                            {
-                                sboutput.Append(sbmoveafter);
-                                sboutput.Append(sbmovebefore);
-                            }
+                            if (File.Exists(tempFilePath))
+                                try { File.Delete(tempFilePath); } catch { }
                         }
-
-                        // Write atomically
-                        File.WriteAllText(tempFilePath, sboutput.ToString(), Encoding.Unicode);
-                        File.Replace(tempFilePath, filePath, backupPath, true);
-                    }
-                    finally
-                    {
-                        if (File.Exists(tempFilePath))
-                            try { File.Delete(tempFilePath); } catch { }
-                    }
+                    });
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                log.Error($"Failed to reorder '{filePath}'.", ex);
+                throw;
+            }
         }
     }
 }

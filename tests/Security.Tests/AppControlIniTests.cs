@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Api;
+using Api.Applications.Repository;
 using Xunit;
 
 namespace Security.Tests
@@ -37,12 +38,13 @@ namespace Security.Tests
         [InlineData("utf-8")]
         public void AppControlIniIsReadWithUsersDeduplicatedAndOneQuoteLayerRemoved(string encoding)
         {
-            WriteIni(Apps, Encoding.GetEncoding(encoding));
+            WriteIni(Apps + "[App7]\r\nappname=Batch\r\ncmdline=\"\"\"\"\"batch\"\"\" + \"\"\"file.bat\"\"\"\"\"\r\n", Encoding.GetEncoding(encoding));
 
             var ini = new AppControlIni(false);
 
             Assert.Equal("yes", ini.Data["Security"]["noweb4admin"]);
             Assert.Equal("\"C:\\a b.txt\"", ini.Data["App6"]["cmdline"]);
+            Assert.Equal("\"\"\"\"batch\"\"\" + \"\"\"file.bat\"\"\"\"", ini.Data["App7"]["cmdline"]);
             Assert.Equal("DOM\\bob;DOM\\alice", ini.Data["App6"]["users"]);
             Assert.Equal("Staff", ini.Data["App6"]["groups"]);
         }
@@ -77,6 +79,27 @@ namespace Security.Tests
             File.WriteAllText(other, "[Global]\r\nRunToolOnLogon=No\r\n", Encoding.Unicode);
             AppControlIni.ModifyFile(other, data => data["Global"]["RunToolOnLogon"] = "Yes");
             Assert.Contains("RunToolOnLogon=Yes", File.ReadAllText(other));
+        }
+
+        [Fact]
+        public void WriteKeepsWhatWasRemovedInMemoryRemovedAndEachCommandLineEscapedOnce()
+        {
+            WriteIni(Apps + "[App7]\r\nappname=Calc\r\n", Encoding.Unicode);
+            var ini = new AppControlIni(false);
+            ini.Data.Sections.RemoveSection("App7");
+            ini.Data["Security"].RemoveKey("noweb4admin");
+            ini.Data["Security"]["enablephonetordp"] = "no";
+            AppControlIni.Modify(data => data["Security"]["other"] = "kept");
+
+            // The first write fails and is given up; the second one writes the same instance.
+            Directory.CreateDirectory(IniPath + ".tmp");
+            ini.Write();
+            Directory.Delete(IniPath + ".tmp");
+            ini.Write();
+
+            Assert.Equal(new[] { "Security", "App6" }, SectionNames());
+            Assert.Equal(new[] { "other=kept", "enablephonetordp=no" }, new AppControlIni(false).Data["Security"].Select(k => k.KeyName + "=" + k.Value));
+            Assert.Contains("cmdline=\"\"C:\\a b.txt\"\"", ReadIni());
         }
 
         [Fact]
@@ -126,6 +149,12 @@ namespace Security.Tests
             Assert.Equal("Paint", replaced.appname);
             Assert.Equal("srv2", replaced.servers);
             Assert.Equal("yes", new AppControlIni(false).Data["Security"]["noweb4admin"]);
+
+            // A new application keeps its servers.
+            var repository = PublishedItemRepository.Instance;
+            repository.Reload();
+            repository.Add(new PublishedApplication { Name = "Word", Path = "C:\\word.exe", Servers = new HashSet<string> { "srv3", "srv4" } });
+            Assert.Equal("srv3;srv4", ApplicationIni.GetApps()[1].servers);
         }
 
         [Fact]

@@ -362,6 +362,7 @@ namespace Api.Applications.Repository
             appControlIni.Data[newSectionName].AddKey("all_users", application.AllUsers);
             appControlIni.Data[newSectionName].AddKey("folder", application.Folder);
             appControlIni.Data[newSectionName].AddKey("customiconpath", application.CustomIconPath);
+            appControlIni.Data[newSectionName].AddKey("servers", string.Join(";", application.Servers));
         }
         internal void WriteIni()
         {
@@ -397,6 +398,7 @@ namespace Api.Applications.Repository
                 data[newSectionName].AddKey("all_users", application.IsAllUsers ? "yes" : "no");
                 data[newSectionName].AddKey("folder", application.Folder);
                 data[newSectionName].AddKey("customiconpath", application.CustomIconPath);
+                data[newSectionName].AddKey("servers", string.Join(";", application.Servers));
 
                 if (!string.IsNullOrEmpty(application.Folder))
                 {
