@@ -48,7 +48,7 @@ namespace Api
          {
             string oldValueInFile = oldValue;
             string valueInFile;
-            if (!value.Trim('"').Equals(value))
+            if (value.Trim('"').Equals(value))
             {
                valueInFile = "\"" + value + "\"";
             }
@@ -69,7 +69,7 @@ namespace Api
          {
             Settings.Add(key, value);
 
-            FileContent += Environment.NewLine + $"W.{key} = {value}";
+            FileContent += Environment.NewLine + $"W.{key} = {value};";
          }
       }
 

@@ -179,6 +179,18 @@ namespace Security.Tests
             Assert.False(refused.Success);
             Assert.Equal("The HTTPS port is 443, not 8443: change the HTTPS port first.", refused.Message);
             Assert.Equal(settingsBin, File.ReadAllText(Path.Combine(Inst, "Clients", "settings.bin")));
+
+            // settings.js: a value given in quotes is written as it is, another one is quoted.
+            var settingsJs = Path.Combine(Inst, "Clients", "www", "software", "html5", "settings.js");
+            Directory.CreateDirectory(Path.GetDirectoryName(settingsJs));
+            File.WriteAllText(settingsJs, "W.lang = \"as_browser\";\n");
+            var js = new SettingsJs();
+            js.Update("lang", "\"fr\"");
+            js.Save();
+            Assert.Equal("W.lang = \"fr\";\n", File.ReadAllText(settingsJs));
+            js.Update("lang", "de");
+            js.Save();
+            Assert.Equal("W.lang = \"de\";\n", File.ReadAllText(settingsJs));
         }
 
         [Fact]
