@@ -19,7 +19,8 @@ namespace Api
         {
             try
             {
-                return GetIconBytes(System.Drawing.Icon.ExtractAssociatedIcon(filePath));
+                using (var icon = System.Drawing.Icon.ExtractAssociatedIcon(filePath))
+                    return GetIconBytes(icon);
             }
             catch (Exception ex)
             {
@@ -91,11 +92,11 @@ namespace Api
                 memoryStream.WriteByte(1);
                 memoryStream.WriteByte(0);
 
-                // 6 byte : image width
-                memoryStream.WriteByte((byte)bitmapIcon.Width);
+                // 6 byte : image width (0 for 256 pixels or more)
+                memoryStream.WriteByte((byte)(bitmapIcon.Width < 256 ? bitmapIcon.Width : 0));
 
-                // 7 byte : image height
-                memoryStream.WriteByte((byte)bitmapIcon.Height);
+                // 7 byte : image height (0 for 256 pixels or more)
+                memoryStream.WriteByte((byte)(bitmapIcon.Height < 256 ? bitmapIcon.Height : 0));
 
                 // 8 byte : number of colors
                 memoryStream.WriteByte(0);

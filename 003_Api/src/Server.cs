@@ -339,8 +339,8 @@ namespace Api
             // 24 random bytes give 32 Base64 characters with no padding. Stripping '+' and '/' can
             // shorten the key, so its length varies up to 32.
             byte[] bytes = new byte[24];
-            var rndCryptoServiceProvider = new System.Security.Cryptography.RNGCryptoServiceProvider();
-            rndCryptoServiceProvider.GetBytes(bytes);
+            using (var rndCryptoServiceProvider = new System.Security.Cryptography.RNGCryptoServiceProvider())
+                rndCryptoServiceProvider.GetBytes(bytes);
             return Convert.ToBase64String(bytes).Replace("=", "").Replace("+", "").Replace("/", "");
         }
 

@@ -58,8 +58,8 @@ namespace Api
       public static string ComputeHmacSha256(string message, string key)
       {
          byte[] bMessage = Encoding.UTF8.GetBytes(message);
-         HMACSHA256 encryptor = new HMACSHA256(Encoding.UTF8.GetBytes(key));
-         return Convert.ToBase64String(encryptor.ComputeHash(bMessage));
+         using (HMACSHA256 encryptor = new HMACSHA256(Encoding.UTF8.GetBytes(key)))
+            return Convert.ToBase64String(encryptor.ComputeHash(bMessage));
       }
    }
 }

@@ -94,7 +94,8 @@ namespace Api.Applications.Repository
                     {
                         if (iconPath.EndsWith(".ico"))
                         {
-                            icon = (Icon)new Icon(iconPath).Clone();
+                            using (var original = new Icon(iconPath))
+                                icon = (Icon)original.Clone();
                         }
                         else if (iconPath.EndsWith(".png") || iconPath.EndsWith(".jpg") || iconPath.EndsWith(".jpeg")
                             || iconPath.EndsWith(".bmp") || iconPath.EndsWith(".gif"))

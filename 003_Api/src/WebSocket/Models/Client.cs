@@ -102,6 +102,7 @@ namespace Api.WebSocket.Models
       public static bool TryCreateClient(Server server, out Client client)
       {
          client = null;
+         ClientWebSocket ws = null;
          try
          {
             if (string.IsNullOrEmpty(server.Key))
@@ -110,7 +111,7 @@ namespace Api.WebSocket.Models
             }
 
             //Create web socket and try to establish connection
-            ClientWebSocket ws = new ClientWebSocket();
+            ws = new ClientWebSocket();
             ws.Options.SetBuffer(MaximumBufferLength, MaximumBufferLength);
 
             var host = server.Hostname;
@@ -139,6 +140,7 @@ namespace Api.WebSocket.Models
          catch (Exception ex)
          {
             log.Error("An error occurred while trying to create web socket client for server " + server.Name, ex);
+            ws?.Dispose();
             return false;
          }
       }
