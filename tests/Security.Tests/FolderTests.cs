@@ -79,6 +79,7 @@ namespace Security.Tests
             {
                 File.WriteAllText(Path.Combine(install.FilesPath, "langfr.ini"), "[FolderProgram]\r\ntitle=Dossier été\r\n", new UTF8Encoding(false));
                 File.WriteAllText(Path.Combine(install.FilesPath, "langkr.ini"), "[FolderProgram]\r\ntitle=Hangul\r\n", Encoding.Unicode);
+                File.WriteAllText(Path.Combine(install.FilesPath, "langpt.ini"), "[FolderProgram]\r\ntitle=Pasta\r\n", new UTF8Encoding(false));
                 var appControl = Path.Combine(install.FilesPath, "AppControl.ini");
 
                 File.WriteAllText(appControl, "[localisation]\r\nlang=langfr.ini\r\n");
@@ -86,6 +87,7 @@ namespace Security.Tests
 
                 File.WriteAllText(appControl, "[localisation]\r\nlang=\r\n");
                 Assert.EndsWith(" - Hangul", WindowTitle(install, "", "ko_KR.UTF-8"));
+                Assert.EndsWith(" - Pasta", WindowTitle(install, "", "pt_BR.UTF-8"));
                 Assert.EndsWith(" - Folder", WindowTitle(install, "", "uk_UA.UTF-8"));
 
                 // Without AppControl.ini the program says so, then starts in English.
