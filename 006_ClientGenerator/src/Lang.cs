@@ -40,7 +40,7 @@ namespace ClientGenerator
             {
                 if (_langs == null)
                 {
-                    _langs = new Dictionary<string, Lang>();
+                    _langs = new Dictionary<string, Lang>(StringComparer.OrdinalIgnoreCase);
 
                     // Built once and cached for the process lifetime, so language files added
                     // later are not seen. A file whose code yields no culture, or a duplicate ISO
@@ -144,7 +144,7 @@ namespace ClientGenerator
         /// <summary>
         /// Maps file codes to IETF tags. It must stay the exact inverse of getMelvoVoCodeFor, or a
         /// language saved by code will not load again. Note "uk" in file names means English and
-        /// "kr" means the "uk" tag.
+        /// "kr" means Korean.
         /// </summary>
         private static string getIsoCodeFor(string melvovoCode)
         {
@@ -163,7 +163,7 @@ namespace ClientGenerator
                 case "jp":
                     return "ja";
                 case "kr":
-                    return "uk";
+                    return "ko";
                 case "po":
                     return "pt";
                 case "pt":
@@ -182,7 +182,7 @@ namespace ClientGenerator
         /// </summary>
         private static string getMelvoVoCodeFor(string isoCode)
         {
-            switch (isoCode)
+            switch (isoCode.ToLowerInvariant())
             {
                 case "hy":
                     return "am";
@@ -196,7 +196,7 @@ namespace ClientGenerator
                     return "gr";
                 case "ja":
                     return "jp";
-                case "uk":
+                case "ko":
                     return "kr";
                 case "pt":
                     return "po";

@@ -286,6 +286,17 @@ namespace Security.Tests
                     Assert.NotNull(Find("^Verrouiller sur le poste$", 0));
                     ProductInstall.Terminate(p);
                 }
+
+                // Without a language set, the system's: Korean, or Chinese with its upper-case region.
+                File.WriteAllText(Path.Combine(install.FilesPath, "langkr.ini"), "[V19]\r\nConnectionClientGenerator=Hangul\r\n", Encoding.Unicode);
+                File.WriteAllText(Path.Combine(install.FilesPath, "langch.ini"), "[V19]\r\nConnectionClientGenerator=Hanzi\r\n", Encoding.Unicode);
+                File.WriteAllText(Path.Combine(install.FilesPath, "AppControl.ini"), "[localisation]\r\nlang=\r\n");
+                foreach (var (culture, title) in new[] { ("ko_KR.UTF-8", "^Hangul$"), ("zh_CN.UTF-8", "^Hanzi$") })
+                    using (var p = install.Start(Exe, "", culture))
+                    {
+                        Assert.NotNull(Find(title));
+                        ProductInstall.Terminate(p);
+                    }
             }
         }
     }
