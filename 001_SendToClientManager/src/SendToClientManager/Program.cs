@@ -27,7 +27,7 @@ namespace SendToClientManager
             // deleted and nothing is copied.
             if (File.Exists(SendToClientManager.uninstalledFilePath))
             {
-                System.Windows.Forms.MessageBox.Show("The function isn't available anymore. This contextual menu will be removed.", "Error");
+                MessageBox.Show("The function isn't available anymore. This contextual menu will be removed.", "Error");
                 SendToClientManager.RemoveHKCUKeys();
                 return;
             }
