@@ -77,7 +77,7 @@ namespace Common.Helpers
             // 8	Not enough memory for operation
             // 255	User stopped the process
 
-            if (!System.IO.File.Exists(sourcePath) && !System.IO.Directory.Exists(sourcePath))
+            if (!File.Exists(sourcePath) && !Directory.Exists(sourcePath))
             {
                 throw new FileNotFoundException("The source file or folder does not exist : " + sourcePath);
             }
