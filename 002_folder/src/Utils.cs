@@ -23,7 +23,7 @@ namespace folder
         /// </summary>
         internal static object RegRead(string keyName, string valueName, object defaultValue)
         {
-            object result = Microsoft.Win32.Registry.GetValue(keyName, valueName, defaultValue);
+            object result = Registry.GetValue(keyName, valueName, defaultValue);
             if (result == null)
             {
                 result = defaultValue;
@@ -34,7 +34,7 @@ namespace folder
 
         internal static void RegWrite(string keyName, string valueName, object value, RegistryValueKind valueKind)
         {
-            Microsoft.Win32.Registry.SetValue(keyName, valueName, value, valueKind);
+            Registry.SetValue(keyName, valueName, value, valueKind);
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace folder
 
         internal const string SHELLVIEW_CLASS = "SHELLDLL_DefView";
 
-        internal static void ChangeFolderView(System.Windows.Forms.WebBrowser webbrowser, FolderView viewcode)
+        internal static void ChangeFolderView(WebBrowser webbrowser, FolderView viewcode)
         {
             m_ShellView = IntPtr.Zero;
             EnumChildWindows(webbrowser.Handle, new EnumChildProc(EnumChildren), IntPtr.Zero);
