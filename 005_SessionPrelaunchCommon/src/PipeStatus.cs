@@ -3,8 +3,9 @@ using System.Collections.Generic;
 
 namespace SessionPrelaunch.Common
 {
-	// Summary:
-	//   List of available status returned by session prelaunch service pipe when sending command
+	/// <summary>
+	/// List of available status returned by session prelaunch service pipe when sending command
+	/// </summary>
 	public static class PipeStatus
 	{
 		public const string WaitingForDomain = "waitingfordomain";
