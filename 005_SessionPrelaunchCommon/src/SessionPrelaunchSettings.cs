@@ -99,7 +99,7 @@ namespace SessionPrelaunch.Common
                                     {
                                         if (!MemberType.Group.Equals(type) || !filter.Equals(GetMembersFilter.UserOnly))
                                         {
-                                            string prelaunchTime = settings.values[section.SectionName][SessionPrelaunchSettingsKey.PrelaunchTime];;
+                                            string prelaunchTime = settings.values[section.SectionName][SessionPrelaunchSettingsKey.PrelaunchTime];
                                             bool alwaysPrelaunch = false;
                                             // A missing key means false. Only the exact lowercase
                                             // "yes" counts as true.
