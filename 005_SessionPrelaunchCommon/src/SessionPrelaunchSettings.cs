@@ -395,11 +395,10 @@ namespace SessionPrelaunch.Common
                 {
                     try
                     {
-                        string name = domainName;
                         SessionPrelaunchSettings settings = new SessionPrelaunchSettings();
-                        settings.values[name][SessionPrelaunchSettingsKey.Type] = type; 
-                        settings.values[name][SessionPrelaunchSettingsKey.PrelaunchTime] = prelaunchTime.ToString("t", System.Globalization.CultureInfo.InvariantCulture);
-                        settings.values[name][SessionPrelaunchSettingsKey.AlwaysPrelaunch] = alwaysPrelaunch ? "yes" : "no";
+                        settings.values[domainName][SessionPrelaunchSettingsKey.Type] = type; 
+                        settings.values[domainName][SessionPrelaunchSettingsKey.PrelaunchTime] = prelaunchTime.ToString("t", System.Globalization.CultureInfo.InvariantCulture);
+                        settings.values[domainName][SessionPrelaunchSettingsKey.AlwaysPrelaunch] = alwaysPrelaunch ? "yes" : "no";
                         settings.parser.WriteFile(FilePath, settings.values, Encoding.Unicode);
                     }
                     catch (Exception ex)
@@ -435,11 +434,10 @@ namespace SessionPrelaunch.Common
                 {
                     try
                     {
-                        string name = domainName;
                         SessionPrelaunchSettings settings = new SessionPrelaunchSettings();
-                        if (settings.values.Sections.ContainsSection(name))
+                        if (settings.values.Sections.ContainsSection(domainName))
                         {
-                            settings.values.Sections.RemoveSection(name);
+                            settings.values.Sections.RemoveSection(domainName);
                             settings.parser.WriteFile(FilePath, settings.values, Encoding.Unicode);
                         }
                     }

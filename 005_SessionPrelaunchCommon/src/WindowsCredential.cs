@@ -93,7 +93,6 @@ namespace SessionPrelaunch.Common
         {
             string localdomain = domain.ToLowerInvariant();
             string localusername = username.ToLowerInvariant();
-            string localpassword = password;
 
             if (localusername.Contains("@"))
             {
@@ -109,7 +108,7 @@ namespace SessionPrelaunch.Common
             bool returnvalue = Win32.LogonUser(
                         localusername,
                         localdomain,
-                        localpassword,
+                        password,
                         LOGON32_LOGON_NETWORK_CLEARTEXT,
                         LOGON32_PROVIDER_DEFAULT,
                         ref token);
