@@ -99,7 +99,7 @@ namespace SessionPrelaunch.Common
                                     {
                                         if (!MemberType.Group.Equals(type) || !filter.Equals(GetMembersFilter.UserOnly))
                                         {
-                                            string prelaunchTime = settings.values[section.SectionName][SessionPrelaunchSettingsKey.PrelaunchTime];;
+                                            string prelaunchTime = settings.values[section.SectionName][SessionPrelaunchSettingsKey.PrelaunchTime];
                                             bool alwaysPrelaunch = false;
                                             // A missing key means false. Only the exact lowercase
                                             // "yes" counts as true.
@@ -395,11 +395,10 @@ namespace SessionPrelaunch.Common
                 {
                     try
                     {
-                        string name = domainName;
                         SessionPrelaunchSettings settings = new SessionPrelaunchSettings();
-                        settings.values[name][SessionPrelaunchSettingsKey.Type] = type; 
-                        settings.values[name][SessionPrelaunchSettingsKey.PrelaunchTime] = prelaunchTime.ToString("t", System.Globalization.CultureInfo.InvariantCulture);
-                        settings.values[name][SessionPrelaunchSettingsKey.AlwaysPrelaunch] = alwaysPrelaunch ? "yes" : "no";
+                        settings.values[domainName][SessionPrelaunchSettingsKey.Type] = type; 
+                        settings.values[domainName][SessionPrelaunchSettingsKey.PrelaunchTime] = prelaunchTime.ToString("t", System.Globalization.CultureInfo.InvariantCulture);
+                        settings.values[domainName][SessionPrelaunchSettingsKey.AlwaysPrelaunch] = alwaysPrelaunch ? "yes" : "no";
                         settings.parser.WriteFile(FilePath, settings.values, Encoding.Unicode);
                     }
                     catch (Exception ex)
@@ -435,11 +434,10 @@ namespace SessionPrelaunch.Common
                 {
                     try
                     {
-                        string name = domainName;
                         SessionPrelaunchSettings settings = new SessionPrelaunchSettings();
-                        if (settings.values.Sections.ContainsSection(name))
+                        if (settings.values.Sections.ContainsSection(domainName))
                         {
-                            settings.values.Sections.RemoveSection(name);
+                            settings.values.Sections.RemoveSection(domainName);
                             settings.parser.WriteFile(FilePath, settings.values, Encoding.Unicode);
                         }
                     }
