@@ -186,24 +186,24 @@ namespace ClientGenerator.Helpers
         {
             if (String.IsNullOrEmpty(pinCode))
                 return pinCode;
-            string pwdMD5 = "";
+            string hash = "";
             try
             {
-                var data = System.Text.Encoding.UTF8.GetBytes(pinCode);
+                var data = Encoding.UTF8.GetBytes(pinCode);
 
-                using (SHA256CryptoServiceProvider md5 = new SHA256CryptoServiceProvider())
+                using (SHA256CryptoServiceProvider sha256 = new SHA256CryptoServiceProvider())
                 {
-                    byte[] md5Data = md5.ComputeHash(data);
-                    foreach (byte md5int in md5Data)
+                    byte[] hashData = sha256.ComputeHash(data);
+                    foreach (byte hashByte in hashData)
                     {
-                        pwdMD5 += string.Format("{0:X2}", md5int);
+                        hash += string.Format("{0:X2}", hashByte);
                     }
                 }
             }
             catch
             {
             }
-            return pwdMD5;
+            return hash;
         }
     }
 }
