@@ -10,9 +10,9 @@ namespace ClientGenerator.Helpers
     public static class AESEncryption
     {
         private const uint PROV_RSA_AES = 24;
-        private const uint CRYPT_VERIFYCONTEXT = 4026531840;
-        private const uint CALG_MD5 = 32771;
-        private const uint CALG_AES_256 = 26128;
+        private const uint CRYPT_VERIFYCONTEXT = 0xF0000000;
+        private const uint CALG_MD5 = 0x8003;
+        private const uint CALG_AES_256 = 0x6610;
         private const uint CRYPT_EXPORTABLE = 1;
 
         [DllImport("advapi32.dll", SetLastError = true)]
