@@ -229,7 +229,7 @@ namespace ClientGenerator
 
             // IniParser can not detect automatically the carriage return for an empty value, which makes the client crash
             // Let's hard decode the right encoding...
-            return new IniParser.FileIniDataParser().ReadFile(filepath, Encoding.Unicode);
+            return new FileIniDataParser().ReadFile(filepath, Encoding.Unicode);
         }
 
         /// <summary>

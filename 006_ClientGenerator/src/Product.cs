@@ -19,7 +19,7 @@ namespace ClientGenerator
             get
             {
                 if (name == null)
-                    name = (string)Utils.RegRead(JwtsRegistryKey, "productname", "MelvoVo"); ;
+                    name = (string)Utils.RegRead(JwtsRegistryKey, "productname", "MelvoVo");
                 return name;
             }
         }

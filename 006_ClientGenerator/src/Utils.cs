@@ -41,13 +41,13 @@ namespace ClientGenerator
                 client.Proxy = ProxyHelper.GetProxy();
 
                 try
-                { ips = System.Net.IPAddress.Parse(client.DownloadString(@"https://api4.my-ip.io/ip")); }
+                { ips = IPAddress.Parse(client.DownloadString(@"https://api4.my-ip.io/ip")); }
                 catch { }
 
                 if (ips == null)
                 {
                     try
-                    { ips = System.Net.IPAddress.Parse(client.DownloadString(@"http://ip-lookup.example/cgi-bin/ip.php")); }
+                    { ips = IPAddress.Parse(client.DownloadString(@"http://ip-lookup.example/cgi-bin/ip.php")); }
                     catch { }
                 }
             }
