@@ -619,7 +619,6 @@ namespace Common
 		{
 			base.OnPaint(pevent);
 
-			var g = pevent.Graphics;
 			pevent.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
 			pevent.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
 			int CorrectedBorderRadius = HighDpiHelper.Convert(borderRadius);
