@@ -171,11 +171,11 @@ namespace ClientGenerator
         private static string GetCurrentDriveSerialNumber()
         {
             uint serialNumber;
-            var exitCode =
+            var succeeded =
                 GetVolumeInformation(Path.GetPathRoot(Assembly.GetExecutingAssembly().Location), null, 0, out serialNumber,
                     out _, out _, null, 0);
 
-            return !exitCode ? string.Empty : serialNumber.ToString();
+            return !succeeded ? string.Empty : serialNumber.ToString();
         }
     }
 }
