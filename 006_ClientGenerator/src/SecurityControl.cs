@@ -30,7 +30,7 @@ namespace ClientGenerator
             InitializeComponent();
             _client = client;
 
-            // Fields are filled before lines 39-41 attach the CheckedChanged handlers, so setting
+            // Fields are filled before the lines below attach the CheckedChanged handlers, so setting
             // Checked here does not write back to the client. The TextChanged and the RDG and LB
             // handlers are attached in the designer and do fire during this call.
             InitializeParameters();
