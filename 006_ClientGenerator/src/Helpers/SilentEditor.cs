@@ -61,8 +61,7 @@ namespace ClientGenerator.Helpers
 
 
                 ConnectionClient cc = new ConnectionClient();
-                bool result = cc.ParseFileContent(cmd);
-                if (result)
+                if (cc.ParseFileContent(cmd))
                 {
                     connectionClient = cc;
                     SaveConnectionClient(!string.IsNullOrWhiteSpace(locVal)
