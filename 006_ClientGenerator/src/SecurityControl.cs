@@ -30,7 +30,7 @@ namespace ClientGenerator
             InitializeComponent();
             _client = client;
 
-            // Fields are filled before lines 39-41 attach the CheckedChanged handlers, so setting
+            // Fields are filled before the lines below attach the CheckedChanged handlers, so setting
             // Checked here does not write back to the client. The TextChanged and the RDG and LB
             // handlers are attached in the designer and do fire during this call.
             InitializeParameters();
@@ -171,11 +171,11 @@ namespace ClientGenerator
         private static string GetCurrentDriveSerialNumber()
         {
             uint serialNumber;
-            var exitCode =
+            var succeeded =
                 GetVolumeInformation(Path.GetPathRoot(Assembly.GetExecutingAssembly().Location), null, 0, out serialNumber,
                     out _, out _, null, 0);
 
-            return !exitCode ? string.Empty : serialNumber.ToString();
+            return !succeeded ? string.Empty : serialNumber.ToString();
         }
     }
 }

@@ -10,9 +10,9 @@ namespace ClientGenerator.Helpers
     public static class AESEncryption
     {
         private const uint PROV_RSA_AES = 24;
-        private const uint CRYPT_VERIFYCONTEXT = 4026531840;
-        private const uint CALG_MD5 = 32771;
-        private const uint CALG_AES_256 = 26128;
+        private const uint CRYPT_VERIFYCONTEXT = 0xF0000000;
+        private const uint CALG_MD5 = 0x8003;
+        private const uint CALG_AES_256 = 0x6610;
         private const uint CRYPT_EXPORTABLE = 1;
 
         [DllImport("advapi32.dll", SetLastError = true)]
@@ -186,24 +186,24 @@ namespace ClientGenerator.Helpers
         {
             if (String.IsNullOrEmpty(pinCode))
                 return pinCode;
-            string pwdMD5 = "";
+            string hash = "";
             try
             {
-                var data = System.Text.Encoding.UTF8.GetBytes(pinCode);
+                var data = Encoding.UTF8.GetBytes(pinCode);
 
-                using (SHA256CryptoServiceProvider md5 = new SHA256CryptoServiceProvider())
+                using (SHA256CryptoServiceProvider sha256 = new SHA256CryptoServiceProvider())
                 {
-                    byte[] md5Data = md5.ComputeHash(data);
-                    foreach (byte md5int in md5Data)
+                    byte[] hashData = sha256.ComputeHash(data);
+                    foreach (byte hashByte in hashData)
                     {
-                        pwdMD5 += string.Format("{0:X2}", md5int);
+                        hash += string.Format("{0:X2}", hashByte);
                     }
                 }
             }
             catch
             {
             }
-            return pwdMD5;
+            return hash;
         }
     }
 }
