@@ -20,7 +20,7 @@ namespace Api
     {
         private static readonly ILog log = LogManager.GetLogger("AppControlIni");
 
-        IniParser.FileIniDataParser parser;
+        FileIniDataParser parser;
         internal IniData Data;
         // The sections and keys as last read from or written to the file, so that Write can tell
         // what was removed in memory since.
@@ -554,7 +554,7 @@ namespace Api
 
                     var newini = new StringBuilder();
                     int index = 1;
-                    foreach (string line in System.IO.File.ReadAllLines(filePath))
+                    foreach (string line in File.ReadAllLines(filePath))
                     {
                         string newline = line;
                         if (IsAppSectionHeader(newline))
@@ -679,7 +679,7 @@ namespace Api
                             // Zi is the number of sections to move; the block is emitted once all of
                             // them have been collected.
                             int Zi = sectionNamesToMove.Count;
-                            string[] lines = System.IO.File.ReadAllLines(filePath);
+                            string[] lines = File.ReadAllLines(filePath);
                             StringBuilder sboutput = new StringBuilder();
                             HashSet<string> sectionsFound = new HashSet<string>();
                             StringBuilder sbmovebefore = new StringBuilder();

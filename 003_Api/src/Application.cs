@@ -25,7 +25,7 @@ namespace Api
         /// Returns a predicate for List.Find or RemoveAll that matches by name only, ignoring type
         /// and case.
         /// </summary>
-        internal static System.Predicate<Assignment> HasName(string name)
+        internal static Predicate<Assignment> HasName(string name)
         {
             return delegate(Assignment assignment) { return assignment.Name.ToLowerInvariant() == name.ToLowerInvariant(); };
         }

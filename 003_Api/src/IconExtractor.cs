@@ -19,7 +19,7 @@ namespace Api
         {
             try
             {
-                using (var icon = System.Drawing.Icon.ExtractAssociatedIcon(filePath))
+                using (var icon = Icon.ExtractAssociatedIcon(filePath))
                     return GetIconBytes(icon);
             }
             catch (Exception ex)
@@ -44,7 +44,7 @@ namespace Api
             return true;
         }
 
-        public static bool SaveAsIco(System.Drawing.Icon icon, string icoFilePath)
+        public static bool SaveAsIco(Icon icon, string icoFilePath)
         {
             using (var bitmapIcon = icon.ToBitmap())
             {
@@ -52,7 +52,7 @@ namespace Api
             }
         }
 
-        public static bool SaveAsIco(System.Drawing.Bitmap bitmap, string icoFilePath)
+        public static bool SaveAsIco(Bitmap bitmap, string icoFilePath)
         {
             try
             {
@@ -65,7 +65,7 @@ namespace Api
             }
         }
 
-        private static byte[] GetIconBytes(System.Drawing.Icon icon)
+        private static byte[] GetIconBytes(Icon icon)
         {
             using (var bitmapIcon = icon.ToBitmap())
             {

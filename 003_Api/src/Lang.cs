@@ -242,7 +242,7 @@ namespace Api
                 langPath = Path.Combine(Product.UserDesktopFilesPath, "languk.ini");
                 if (!File.Exists(langPath))
                 {
-                    return new IniParser.Model.IniData();
+                    return new IniData();
                 }
             }
 

@@ -89,7 +89,7 @@ namespace Api
             var settings = new List<Setting>();
 
             // Parse the list of settings
-            var ini = new FileIniDataParser(new IniDataParser()).ReadFile(SettingsListIniPath, System.Text.Encoding.UTF8);
+            var ini = new FileIniDataParser(new IniDataParser()).ReadFile(SettingsListIniPath, Encoding.UTF8);
 
             // Check if the requested category is valid
             if (!ini.Sections.ContainsSection(category))
@@ -150,14 +150,14 @@ namespace Api
                     // read. The empty AssigmentSpacer makes keys and values parse without spaces
                     // around the equals sign.
                     var appControlDataParser = new FileIniDataParser(new IniDataParser { Configuration = { SkipInvalidLines = true, AssigmentSpacer = "" } });
-                    var appControlEncoding = System.Text.Encoding.Unicode;
+                    var appControlEncoding = Encoding.Unicode;
                     var appControlFileData = appControlDataParser.ReadFile(Product.AppControlIniFilePath, appControlEncoding);
                     // AppControl.ini is tried as UTF-16 first. Zero sections means the file did
                     // not parse in that encoding, so it is read again as UTF-8, and only when both
                     // give nothing is reading treated as failed.
                     if (appControlFileData.Sections.Count <= 0)
                     {
-                        appControlEncoding = System.Text.Encoding.UTF8;
+                        appControlEncoding = Encoding.UTF8;
                         appControlFileData = appControlDataParser.ReadFile(Product.AppControlIniFilePath, appControlEncoding);
                         if (appControlFileData.Sections.Count <= 0)
                             throw new Exception("Failed to parse 'AppControl.ini' file");

@@ -86,7 +86,7 @@ namespace Api
       //Each entry is a function that takes the tentative value in and return true if the value could be updated, false if not, false as the first boolean means "not allowed" and second element of the tuple is the reason why we don't allow the change
       //Only needed if we must prevent the API to change a value (default is that the value as is if not present in this array)
       //Takes the value as is (with any escaping that may be used for the actual save)
-      private static readonly Dictionary<string, Func<string, Common.Types.DetailedResult>> UpdateCheckingHooks = new Dictionary<string, Func<string, Common.Types.DetailedResult>>()
+      private static readonly Dictionary<string, Func<string, DetailedResult>> UpdateCheckingHooks = new Dictionary<string, Func<string, DetailedResult>>()
       {
          [Keys.DisableHttpOnly] = (string value) => {
             var match = Regex.Match(value, "^\":([0-9]+)\"$");
