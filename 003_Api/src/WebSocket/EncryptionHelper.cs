@@ -43,9 +43,9 @@ namespace Api.WebSocket
 
             using (MemoryStream memoryStream = new MemoryStream())
             {
-               using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+               using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                {
-                  using (StreamWriter streamWriter = new StreamWriter((Stream)cryptoStream))
+                  using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                   {
                      streamWriter.Write(plainText);
                   }
@@ -77,9 +77,9 @@ namespace Api.WebSocket
 
             using (MemoryStream memoryStream = new MemoryStream(buffer))
             {
-               using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+               using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                {
-                  using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                  using (StreamReader streamReader = new StreamReader(cryptoStream))
                   {
                      return streamReader.ReadToEnd();
                   }

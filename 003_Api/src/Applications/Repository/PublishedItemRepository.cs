@@ -169,7 +169,7 @@ namespace Api.Applications.Repository
                             if (!_assignedUsers.TryGetValue(user, out User userObj))
                             {
                                 userObj = new User { Name = user };
-                                _assignedUsers.Add((userObj).Name, userObj);
+                                _assignedUsers.Add(userObj.Name, userObj);
                             }
                             if (!userObj.AssociatedApplicationNames.Contains(appN))
                             {
