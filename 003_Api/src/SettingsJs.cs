@@ -46,7 +46,6 @@ namespace Api
       {
          if (Settings.TryGetValue(key, out string oldValue))
          {
-            string oldValueInFile = oldValue;
             string valueInFile;
             if (value.Trim('"').Equals(value))
             {
@@ -57,7 +56,7 @@ namespace Api
                valueInFile = value;
             }
 
-            string oldLineInFile = $"W.{key} = {oldValueInFile}";
+            string oldLineInFile = $"W.{key} = {oldValue}";
             string newLineInFile = $"W.{key} = {valueInFile}";
 
             Settings[key] = valueInFile;

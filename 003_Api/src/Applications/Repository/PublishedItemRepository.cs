@@ -346,8 +346,7 @@ namespace Api.Applications.Repository
         {
             // The new section is added to Data straight away, so repeated calls before a write
             // still get distinct numbers: App3 and App9 give App10, then App11.
-            int newN = GetAppNMax() + 1;
-            application.N = newN;
+            application.N = GetAppNMax() + 1;
             string newSectionName = application.AppN;
             appControlIni.Data.Sections.AddSection(newSectionName);
             appControlIni.Data[newSectionName].AddKey("appname", application.Name);
@@ -378,8 +377,7 @@ namespace Api.Applications.Repository
         {
             // The number comes from the data read before Modify; Modify's result becomes the new
             // ini object.
-            int newN = GetAppNMax() + 1;
-            application.N = newN;
+            application.N = GetAppNMax() + 1;
             string newSectionName = application.AppN;
             appControlIni = AppControlIni.Modify((IniData data) =>
             {

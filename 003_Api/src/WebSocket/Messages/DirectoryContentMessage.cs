@@ -140,8 +140,7 @@ namespace Api.WebSocket.Messages
 								break;
 							}
 
-							string dir = e.Current;
-							folderPaths.Add(dir);
+							folderPaths.Add(e.Current);
 						}
 						catch (System.Exception exception)
 						{
@@ -174,8 +173,7 @@ namespace Api.WebSocket.Messages
 								break;
 							}
 
-							string dir = e.Current;
-							subFilePaths.Add(dir);
+							subFilePaths.Add(e.Current);
 						}
 						catch (System.Exception exception)
 						{
