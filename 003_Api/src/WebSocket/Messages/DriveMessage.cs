@@ -10,9 +10,9 @@ namespace Api.WebSocket.Messages
 
         public static DriveMessage GetDrives()
         {
-            string[] Drives = System.Environment.GetLogicalDrives();
+            string[] logicalDrives = System.Environment.GetLogicalDrives();
             DriveMessage drives = new DriveMessage();
-            foreach (string item in Drives)
+            foreach (string item in logicalDrives)
             {
                 drives.DriveLetters.Add(item.Remove(2, 1));
             }
