@@ -330,10 +330,10 @@ namespace Api
             // file rather than a stale copy held by another instance.
             lock (writeLock)
             {
-                AppControlIni lk = new AppControlIni(false, filePath);
-                modifier(lk.Data);
-                lk.PerformWriteOperationInternal();
-                return lk;
+                AppControlIni ini = new AppControlIni(false, filePath);
+                modifier(ini.Data);
+                ini.PerformWriteOperationInternal();
+                return ini;
             }
         }
 
@@ -524,9 +524,9 @@ namespace Api
                 lock (writeLock)
                 {
                     PerformClean(Product.AppControlIniFilePath);
-                    AppControlIni lk = new AppControlIni(false);
-                    lk.RemoveEmptyAndFollowingSections();
-                    return lk;
+                    AppControlIni ini = new AppControlIni(false);
+                    ini.RemoveEmptyAndFollowingSections();
+                    return ini;
                 }
             }
             catch
@@ -548,9 +548,9 @@ namespace Api
                 try
                 {
                     // The .v11.backup copy is made only once; later cleans never overwrite it.
-                    string AC_original_backup = filePath + ".v11.backup";
-                    if (!File.Exists(AC_original_backup))
-                        File.Copy(filePath, AC_original_backup);
+                    string originalBackupPath = filePath + ".v11.backup";
+                    if (!File.Exists(originalBackupPath))
+                        File.Copy(filePath, originalBackupPath);
 
                     var newini = new StringBuilder();
                     int index = 1;
@@ -676,16 +676,16 @@ namespace Api
                     {
                         try
                         {
-                            // Zi is the number of sections to move; the block is emitted once all of
+                            // moveCount is the number of sections to move; the block is emitted once all of
                             // them have been collected.
-                            int Zi = sectionNamesToMove.Count;
+                            int moveCount = sectionNamesToMove.Count;
                             string[] lines = File.ReadAllLines(filePath);
                             StringBuilder sboutput = new StringBuilder();
                             HashSet<string> sectionsFound = new HashSet<string>();
                             StringBuilder sbmovebefore = new StringBuilder();
                             StringBuilder sbmoveafter = new StringBuilder();
 
-                            int ii = 0;
+                            int appIndex = 0;
                             bool header = false;
                             bool movebefore = false;
                             bool moveafter = false;
@@ -696,7 +696,7 @@ namespace Api
                             {
                                 if (IsAppSectionHeader(sLine))
                                 {
-                                    ii++;
+                                    appIndex++;
                                     header = false;
                                     movebefore = false;
                                     moveafter = false;
@@ -714,14 +714,14 @@ namespace Api
                                 {
                                     sbmoveafter.AppendLine(sLine);
                                 }
-                                else if (ii <= 5)
+                                else if (appIndex <= 5)
                                 {
                                     header = true;
                                     sboutput.AppendLine(sLine);
                                 }
                                 else
                                 {
-                                    string sectionName = "App" + ii;
+                                    string sectionName = "App" + appIndex;
                                     // Each section name is taken at most once, even when the file
                                     // contains it twice.
                                     if (sectionNamesToMove.Contains(sectionName) && !sectionsFound.Contains(sectionName))
@@ -732,13 +732,13 @@ namespace Api
                                     }
                                     else
                                     {
-                                        if (ii == N)
+                                        if (appIndex == N)
                                         {
                                             skip = true;
                                         }
                                         if (skip)
                                         {
-                                            if (Zi.Equals(sectionsFound.Count))
+                                            if (moveCount.Equals(sectionsFound.Count))
                                             {
                                                 if (direction == -1)
                                                 {
@@ -749,7 +749,7 @@ namespace Api
                                                 {
                                                     // Moving down with N itself as the stop line keeps N
                                                     // in place and copies the rest unchanged.
-                                                    if (ii == N)
+                                                    if (appIndex == N)
                                                     {
                                                         header = true;
                                                         sboutput.AppendLine(sLine);
