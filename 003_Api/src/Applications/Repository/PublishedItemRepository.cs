@@ -323,7 +323,7 @@ namespace Api.Applications.Repository
             return items;
         }
 
-        internal List<Assignment> GetAssignementsOfFolder(string folderName) 
+        internal List<Assignment> GetAssignmentsOfFolder(string folderName) 
         {
             return null;
         }
@@ -400,7 +400,7 @@ namespace Api.Applications.Repository
 
                 if (!string.IsNullOrEmpty(application.Folder))
                 {
-                    List<Assignment> assignments = GetAssignementsOfFolder(application.Folder);
+                    List<Assignment> assignments = GetAssignmentsOfFolder(application.Folder);
                     if (assignments != null)
                     {
                         data[newSectionName]["groups"] = assignments.GetValue(AssignmentType.Group);
@@ -652,7 +652,7 @@ namespace Api.Applications.Repository
         {
             // With reloadRepository false, memory still lists the removed application until a
             // later Reload, so callers can batch several removals.
-            RemoveApplicationFromlIni(appN, cleanReorderIniAfter);
+            RemoveApplicationFromIni(appN, cleanReorderIniAfter);
             if (reloadRepository)
             {
                 // Called without keepEmptyFolders, so folders with no applications are dropped.
@@ -678,7 +678,7 @@ namespace Api.Applications.Repository
             _emptyVirtualFolderNames.Remove(folderName);
             
         }
-        private void RemoveApplicationFromlIni(string appN, bool cleanReorderAfter = true)
+        private void RemoveApplicationFromIni(string appN, bool cleanReorderAfter = true)
         {
             // An absent section skips both the removal and Clean.
             if (appControlIni.Data.Sections.ContainsSection(appN))
