@@ -312,9 +312,9 @@ namespace Api.Applications.Repository
                     {
                         return items;
                     }
-                    foreach (string ContentKey in server.AssociatedApplicationNames)
+                    foreach (string contentKey in server.AssociatedApplicationNames)
                     {
-                        items.Add(_items[ContentKey]);
+                        items.Add(_items[contentKey]);
                     }
                     break;
                 default:
@@ -611,9 +611,9 @@ namespace Api.Applications.Repository
                 //check and update or unassociate from _items the application's current folder
                 foreach (string folderName in _folderNames)
                 {
-                    if (_items.TryGetValue(GetFolderKey(folderName), out PublishedItem temp))
+                    if (_items.TryGetValue(GetFolderKey(folderName), out PublishedItem folderItem))
                     {
-                        if (temp is PublishedFolder fol)
+                        if (folderItem is PublishedFolder fol)
                         {
                             if (fol.ContainedApplicationSectionNames.Contains(application.AppN) && !fol.Name.Equals(application.Folder))
                             {
@@ -703,11 +703,11 @@ namespace Api.Applications.Repository
             foreach (SectionData section in appControlIni.Data.Sections)
             {
                 // "App" alone gives an empty substring, which TryParse rejects.
-                if (section.SectionName.StartsWith("App") && int.TryParse(section.SectionName.Substring(3, section.SectionName.Length - 3), out int temp))
+                if (section.SectionName.StartsWith("App") && int.TryParse(section.SectionName.Substring(3, section.SectionName.Length - 3), out int appNumber))
                 {
-                    if (temp > n)
+                    if (appNumber > n)
                     {
-                        n = temp;
+                        n = appNumber;
                     }
                 }
             }
