@@ -74,16 +74,16 @@ namespace Api
         {
             using (WebClient client = new ApiWebClient())
             {
-                var h = new SignedMessage(JsonConvert.SerializeObject(applications));
+                var message = new SignedMessage(JsonConvert.SerializeObject(applications));
                 // Server.Local reads the key file and may create it, so signing can write to disk
                 // on first use.
-                h.Sign(Server.Local);
+                message.Sign(Server.Local);
 
                 var response = ""; 
                 try
                 {
                     string url = "http://127.0.0.1:" + ApiPort.ToString() + "/api/server/" + HttpUtility.UrlEncode(Name) + "/applications";
-                    response = client.UploadString(url, JsonConvert.SerializeObject(h));
+                    response = client.UploadString(url, JsonConvert.SerializeObject(message));
                 }
                 catch
                 {
