@@ -67,9 +67,9 @@ namespace Api
                 {
                     try
                     {
-                        var values = new VirtualPrinterSettings();
-                        values.values["Global"]["RunToolOnLogon"] = runToolOnLogon;
-                        values.parser.WriteFile(FilePath, values.values, Encoding.Unicode);
+                        var settings = new VirtualPrinterSettings();
+                        settings.values["Global"]["RunToolOnLogon"] = runToolOnLogon;
+                        settings.parser.WriteFile(FilePath, settings.values, Encoding.Unicode);
                     }
                     catch (Exception ex)
                     {
