@@ -62,7 +62,7 @@ namespace Api.WebSocket.Models
                      var rawResponse = webSocketMessage.GetRawMessage();
 
                      var bytesRead = 0;
-                     var bytesToSent = 0;
+                     var bytesToSend = 0;
                      var endOfMessage = false;
 
                      do
@@ -70,16 +70,16 @@ namespace Api.WebSocket.Models
                         if (rawResponse.Length - bytesRead < MaximumBufferLength)
                         {
                            //If less bytes to read than MaximumBufferLength then read all available bytes
-                           bytesToSent = rawResponse.Length - bytesRead;
+                           bytesToSend = rawResponse.Length - bytesRead;
                         }
                         else
                         {
-                           bytesToSent = MaximumBufferLength;
+                           bytesToSend = MaximumBufferLength;
                         }
-                        endOfMessage = bytesRead + bytesToSent == rawResponse.Length;
+                        endOfMessage = bytesRead + bytesToSend == rawResponse.Length;
 
-                        await _socket.SendAsync(new ArraySegment<byte>(rawResponse, bytesRead, bytesToSent), WebSocketMessageType.Binary, endOfMessage, CancellationToken.None);
-                        bytesRead += bytesToSent;
+                        await _socket.SendAsync(new ArraySegment<byte>(rawResponse, bytesRead, bytesToSend), WebSocketMessageType.Binary, endOfMessage, CancellationToken.None);
+                        bytesRead += bytesToSend;
                      } while (bytesRead < rawResponse.Length); /* Load next chunk when needed*/
                   }
                }
