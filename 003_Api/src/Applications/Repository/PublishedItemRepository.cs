@@ -169,7 +169,7 @@ namespace Api.Applications.Repository
                             if (!_assignedUsers.TryGetValue(user, out User userObj))
                             {
                                 userObj = new User { Name = user };
-                                _assignedUsers.Add((userObj).Name, userObj);
+                                _assignedUsers.Add(userObj.Name, userObj);
                             }
                             if (!userObj.AssociatedApplicationNames.Contains(appN))
                             {
@@ -312,9 +312,9 @@ namespace Api.Applications.Repository
                     {
                         return items;
                     }
-                    foreach (string ContentKey in server.AssociatedApplicationNames)
+                    foreach (string contentKey in server.AssociatedApplicationNames)
                     {
-                        items.Add(_items[ContentKey]);
+                        items.Add(_items[contentKey]);
                     }
                     break;
                 default:
@@ -323,7 +323,7 @@ namespace Api.Applications.Repository
             return items;
         }
 
-        internal List<Assignment> GetAssignementsOfFolder(string folderName) 
+        internal List<Assignment> GetAssignmentsOfFolder(string folderName) 
         {
             return null;
         }
@@ -346,8 +346,7 @@ namespace Api.Applications.Repository
         {
             // The new section is added to Data straight away, so repeated calls before a write
             // still get distinct numbers: App3 and App9 give App10, then App11.
-            int newN = GetAppNMax() + 1;
-            application.N = newN;
+            application.N = GetAppNMax() + 1;
             string newSectionName = application.AppN;
             appControlIni.Data.Sections.AddSection(newSectionName);
             appControlIni.Data[newSectionName].AddKey("appname", application.Name);
@@ -378,8 +377,7 @@ namespace Api.Applications.Repository
         {
             // The number comes from the data read before Modify; Modify's result becomes the new
             // ini object.
-            int newN = GetAppNMax() + 1;
-            application.N = newN;
+            application.N = GetAppNMax() + 1;
             string newSectionName = application.AppN;
             appControlIni = AppControlIni.Modify((IniData data) =>
             {
@@ -402,7 +400,7 @@ namespace Api.Applications.Repository
 
                 if (!string.IsNullOrEmpty(application.Folder))
                 {
-                    List<Assignment> assignments = GetAssignementsOfFolder(application.Folder);
+                    List<Assignment> assignments = GetAssignmentsOfFolder(application.Folder);
                     if (assignments != null)
                     {
                         data[newSectionName]["groups"] = assignments.GetValue(AssignmentType.Group);
@@ -613,9 +611,9 @@ namespace Api.Applications.Repository
                 //check and update or unassociate from _items the application's current folder
                 foreach (string folderName in _folderNames)
                 {
-                    if (_items.TryGetValue(GetFolderKey(folderName), out PublishedItem temp))
+                    if (_items.TryGetValue(GetFolderKey(folderName), out PublishedItem folderItem))
                     {
-                        if (temp is PublishedFolder fol)
+                        if (folderItem is PublishedFolder fol)
                         {
                             if (fol.ContainedApplicationSectionNames.Contains(application.AppN) && !fol.Name.Equals(application.Folder))
                             {
@@ -654,7 +652,7 @@ namespace Api.Applications.Repository
         {
             // With reloadRepository false, memory still lists the removed application until a
             // later Reload, so callers can batch several removals.
-            RemoveApplicationFromlIni(appN, cleanReorderIniAfter);
+            RemoveApplicationFromIni(appN, cleanReorderIniAfter);
             if (reloadRepository)
             {
                 // Called without keepEmptyFolders, so folders with no applications are dropped.
@@ -680,7 +678,7 @@ namespace Api.Applications.Repository
             _emptyVirtualFolderNames.Remove(folderName);
             
         }
-        private void RemoveApplicationFromlIni(string appN, bool cleanReorderAfter = true)
+        private void RemoveApplicationFromIni(string appN, bool cleanReorderAfter = true)
         {
             // An absent section skips both the removal and Clean.
             if (appControlIni.Data.Sections.ContainsSection(appN))
@@ -705,11 +703,11 @@ namespace Api.Applications.Repository
             foreach (SectionData section in appControlIni.Data.Sections)
             {
                 // "App" alone gives an empty substring, which TryParse rejects.
-                if (section.SectionName.StartsWith("App") && int.TryParse(section.SectionName.Substring(3, section.SectionName.Length - 3), out int temp))
+                if (section.SectionName.StartsWith("App") && int.TryParse(section.SectionName.Substring(3, section.SectionName.Length - 3), out int appNumber))
                 {
-                    if (temp > n)
+                    if (appNumber > n)
                     {
-                        n = temp;
+                        n = appNumber;
                     }
                 }
             }
