@@ -43,7 +43,7 @@ namespace WebPortal.Controllers
             this.logger = logger;
             this.settings = settings.Value;
             this.licenseState = licenseState;
-            this.isSamlConfigured = Helpers.AuthenticationSchemeHelper.IsSamlConfigured(configuration);
+            this.isSamlConfigured = AuthenticationSchemeHelper.IsSamlConfigured(configuration);
         }
 
         [HttpGet("Login")]
@@ -257,7 +257,7 @@ namespace WebPortal.Controllers
                     string formattedDomain = SessionPrelaunchMember.GetFormattedDomainName(User.Identity.Name);
                     logger.LogDebug("Saving credentials for user {DomainName} in secure store...", formattedDomain);
 
-                    if (!SessionPrelaunch.Common.WindowsCredential.Add(formattedDomain, formattedDomain, model.Login.Password))
+                    if (!WindowsCredential.Add(formattedDomain, formattedDomain, model.Login.Password))
                     {
                         logger.LogError("Failed to save credentials for user {DomainName} in secure store", formattedDomain);
                     }

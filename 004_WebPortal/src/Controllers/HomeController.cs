@@ -175,7 +175,7 @@ namespace WebPortal.Controllers
                 if (isAutoLaunchEnabled && !isFarmController)
                 {
                     var hasSingleApplication = applications.Count == 1;
-                    var isDesktopApplication = hasSingleApplication && Helpers.Applications.DesktopAppName.Equals(applications[0].ApplicationName);
+                    var isDesktopApplication = hasSingleApplication && Applications.DesktopAppName.Equals(applications[0].ApplicationName);
 
                     // A single Desktop entry with no section is promoted to launchable, so the
                     // user goes straight into the desktop.
@@ -322,7 +322,7 @@ namespace WebPortal.Controllers
                 }
                 else
                 {
-                    applications = Helpers.Applications.GetAssignedApplications(authenticatedUser!.DomainLogin, settings.UseApplicationFullPath, logger);
+                    applications = Applications.GetAssignedApplications(authenticatedUser!.DomainLogin, settings.UseApplicationFullPath, logger);
                 }
 
                 // Determines all applications should be launched based on the access mode and the request
@@ -520,7 +520,7 @@ namespace WebPortal.Controllers
             Response.Cookies.Append("remoteappplugin", "installed", cookieOptions);
 
             // Return the setup file with the correct headers
-            var file = System.IO.Path.Combine(Product.WebRootPath, "RemoteAppClient", "Setup-RemoteAppClient.exe");
+            var file = Path.Combine(Product.WebRootPath, "RemoteAppClient", "Setup-RemoteAppClient.exe");
             // The whole installer is loaded into memory before it is sent.
             var fileBytes = System.IO.File.ReadAllBytes(file);
 
@@ -699,7 +699,7 @@ namespace WebPortal.Controllers
             // Display the error page
             var model = new ErrorViewModel
             {
-                Layout = new WebPortal.ViewModels.Layout(),
+                Layout = new Layout(),
                 RequestId = Activity.Current?.Id ?? HttpContext.TraceIdentifier,
                 ErrorCode = errorCode
             };

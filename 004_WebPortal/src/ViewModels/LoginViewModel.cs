@@ -97,7 +97,7 @@ namespace WebPortal.ViewModels
 	{
 		public string SelectedCategory { get; set; }
 		public List<Models.ApplicationCategory> Categories { get; set; } = new();
-		public List<WebPortal.Common.Models.ApplicationAssignment> AllApplications { get; set; } = new();
+		public List<ApplicationAssignment> AllApplications { get; set; } = new();
 		public string UserDisplayName { get; set; } = "";
 		public bool ShowRemoteAppPluginDownload { get; set; }
 		public Models.LaunchRequest AutoLaunchRequest { get; set; }
