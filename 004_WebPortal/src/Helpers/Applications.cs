@@ -9,7 +9,7 @@ using WebPortal.Common.Settings;
 using WebPortal.Common.Models;
 using WebPortal.Common.Helpers;
 using Product = Api.Product;
-using IniFileParser = Api.AppControlIni;
+using AppControlIni = Api.AppControlIni;
 
 namespace WebPortal.Helpers
 {
@@ -68,7 +68,7 @@ namespace WebPortal.Helpers
 
             string path = Path.Combine(Product.InstallPath, "UserDesktop", "files", "AppControl.ini");
             logger.LogDebug($"AppControl.ini File Path: {path}");
-            IniFileParser iniFile = new IniFileParser(path);
+            AppControlIni iniFile = new AppControlIni(path);
 
             foreach (var section in iniFile.Data.Sections)
             {
