@@ -81,11 +81,11 @@ internal class Program
             log.Info($"Environment: {builder.Environment.EnvironmentName}");
             log.Info($"Remote Access WebRootPath: {Product.WebRootPath}");
 
-            var uploadLimit = builder.Configuration.GetValue<long?>("UploadSettings:MaxFileSizeInMegabytes") ?? 20;
+            var uploadLimit = builder.Configuration.GetValue<long?>("UploadSettings:MaxFileSizeInMegabytes") ?? UploadedFileHelper.DefaultMaxFileSizeInMegabytes;
             if (uploadLimit <= 0)
             {
                 log.Warn($"Invalid UploadSettings:MaxFileSizeInMegabytes value '{uploadLimit}', using default 20 MB.");
-                uploadLimit = 20;
+                uploadLimit = UploadedFileHelper.DefaultMaxFileSizeInMegabytes;
             }
             UploadedFileHelper.ConfigureMaxFileSizeInMegabytes(uploadLimit);
             log.Info($"Configured maximum upload size: {UploadedFileHelper.MaxFileSizeInMegabytes} MB");
