@@ -62,7 +62,7 @@ namespace WebPortal.Controllers
 
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1410 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL });
             }
 
             if (isSamlConfigured && !viewModel.IsPreview)
@@ -81,7 +81,7 @@ namespace WebPortal.Controllers
             if (settings.AllowOnlyExternalAuthentication)
             {
                 logger.LogInformation("Only external authentication is allowed");
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1415 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCodes.WebPortalAllowOnlyExternalAuthentication });
             }
 
             if (User.Identity != null && User.Identity.IsAuthenticated)
@@ -89,7 +89,7 @@ namespace WebPortal.Controllers
                 if (!UserContext.TryGetAuthenticatedUser(HttpContext, true, out AuthenticatedUser authenticatedUser))
                 {
                     logger.LogError("Failed to retieve authenticated user from context");
-                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1409 });
+                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCode.THE_AUTHENTICATED_USER_COULD_NOT_BE_RETRIEVED_PLEASE_AUTHENTICATE_YOUSELF_AGAIN });
                 }
 
                 if (UserContext.IsWindowsAuthentication(User.Identity.AuthenticationType) && !authenticatedUser.IsAuthenticated)
@@ -177,7 +177,7 @@ namespace WebPortal.Controllers
                 if (settings.AllowOnlyExternalAuthentication)
                 {
                     logger.LogInformation("Only external authentication is allowed");
-                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1415 });
+                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCodes.WebPortalAllowOnlyExternalAuthentication });
                 }
 
                 model.Layout ??= new Layout();
@@ -371,14 +371,14 @@ namespace WebPortal.Controllers
             if (!IsPasswordResetEnabled())
             {
                 logger.LogError("Reset feature is not enabled");
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1413 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCodes.WebPortalResetFeatureDisabled });
             }
 
 
             if (!UserContext.TryGetAuthenticatedUser(HttpContext, true, out AuthenticatedUser authenticatedUser))
             {
                 logger.LogError("Failed to retieve authenticated user from context");
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1409 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCode.THE_AUTHENTICATED_USER_COULD_NOT_BE_RETRIEVED_PLEASE_AUTHENTICATE_YOUSELF_AGAIN });
             }
 
             if (authenticatedUser.IsAdmin)
@@ -388,7 +388,7 @@ namespace WebPortal.Controllers
                 if ("yes".Equals(ini.Data["Security"]["noweb4admin"]))
                 {
                     logger.LogInformation("Admin cannot connect from the web portal");
-                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1412 });
+                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCode.YOU_DO_NOT_HAVE_ACCES_TO_THE_WEB_PORTAL });
                 }
             }
 
@@ -401,7 +401,7 @@ namespace WebPortal.Controllers
 
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1410 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL });
             }
 
             return View(viewModel);
@@ -455,7 +455,7 @@ namespace WebPortal.Controllers
                 if (!UserContext.TryGetAuthenticatedUser(HttpContext, true, out AuthenticatedUser authenticatedUser))
                 {
                     logger.LogError("Failed to retieve authenticated user from context");
-                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1409 });
+                    return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCode.THE_AUTHENTICATED_USER_COULD_NOT_BE_RETRIEVED_PLEASE_AUTHENTICATE_YOUSELF_AGAIN });
                 }
 
                 if (string.IsNullOrEmpty(model.Password) || model.Password != authenticatedUser.Password)
@@ -582,7 +582,7 @@ namespace WebPortal.Controllers
             var viewModel = new LogoutViewModel();
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1410 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL });
             }
 
             return View("Logout", new LogoutViewModel());
@@ -629,7 +629,7 @@ namespace WebPortal.Controllers
             var viewModel = new LogoutViewModel();
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1410 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL });
             }
 
             return View("Logout", viewModel);
@@ -654,7 +654,7 @@ namespace WebPortal.Controllers
 
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = 1410 });
+                return RedirectToAction(nameof(HomeController.Error), "Home", new { errorCode = (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL });
             }
 
             return View("AccessDenied", viewModel);

@@ -11,6 +11,7 @@ using System.Security.Claims;
 using WebPortal.Common;
 using WebPortal.Common.Helpers;
 using WebPortal.Common.Models;
+using WebPortal.Common.Settings;
 using WebPortal.Helpers;
 using WebPortal.Models;
 using WebPortal.ViewModels;
@@ -46,7 +47,7 @@ namespace WebPortal.Controllers
             if (!NativeMethods.InternetGetConnectedState(out var flags, 0) || flags.HasFlag(ConnectionStates.INTERNET_CONNECTION_OFFLINE))
             {
                 logger.LogError("No internet connection detected. Cannot proceed with SAML authentication.");
-                return RedirectToAction("Error", "Home", new { errorCode = 1405 });
+                return RedirectToAction("Error", "Home", new { errorCode = (int)ErrorCodes.ConnectionFail });
             }
 
             logger.LogInformation("Initiating SAML authentication request...");
@@ -70,7 +71,7 @@ namespace WebPortal.Controllers
             if (!Request.HasFormContentType || !Request.Form.ContainsKey("SAMLResponse"))
             {
                 logger.LogWarning("Received non-SAML request at AssertionConsumerService");
-                return RedirectToAction("Error", "Home", new { errorCode = 1406 });
+                return RedirectToAction("Error", "Home", new { errorCode = (int)ErrorCodes.SamlAuthError });
             }
 
             var httpRequest = Request.ToGenericHttpRequest(validate: true);
@@ -143,7 +144,7 @@ namespace WebPortal.Controllers
                 {
                     logger.LogError("Invalid credentials for user {DomainName}\\{Username}", localServer, username);
                     logger.LogWarning("SAML authentication is not configured for user {DomainName}\\{Username}", localServer, username);
-                    return RedirectToAction("Error", "Home", new { errorCode = 1407 });
+                    return RedirectToAction("Error", "Home", new { errorCode = (int)ErrorCodes.SamlAuthNotConfigured });
                 }
 
                 var claims = new List<Claim>
@@ -180,7 +181,7 @@ namespace WebPortal.Controllers
                 // Every failure in this block ends as error 1408, including a failed status or
                 // failed validation. Only the exception message is logged.
                 logger.LogError("An error occurred while processing SAML response: {Message}", ex.Message);
-                return RedirectToAction("Error", "Home", new { errorCode = 1408 });
+                return RedirectToAction("Error", "Home", new { errorCode = (int)ErrorCodes.SamlAuthenticationError });
             }
         }
 
@@ -194,7 +195,7 @@ namespace WebPortal.Controllers
             if (!Request.Query.ContainsKey("SAMLRequest"))
             {
                 logger.LogWarning("Received non-SAML request at SingleLogout");
-                return RedirectToAction("Error", "Home", new { errorCode = 1406 });
+                return RedirectToAction("Error", "Home", new { errorCode = (int)ErrorCodes.SamlAuthError });
             }
 
             var httpRequest = Request.ToGenericHttpRequest(true);
@@ -240,7 +241,7 @@ namespace WebPortal.Controllers
             // error 1410.
             if (!"Creative".Equals(viewModel.Layout.WebPortalSettings.Theme))
             {
-                return RedirectToAction("Error", "Home", new { errorCode = 1410 });
+                return RedirectToAction("Error", "Home", new { errorCode = (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL });
             }
 
             var httpRequest = Request.ToGenericHttpRequest(validate: true);
