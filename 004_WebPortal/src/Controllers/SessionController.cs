@@ -61,7 +61,7 @@ namespace WebPortal.Controllers
             {
                 logger.LogError("Failed to display ShareFile view because Web portal theme is {Theme}",
                     viewModel.Layout.WebPortalSettings.Theme);
-                return RedirectToAction(actionName: nameof(HomeController.Error), controllerName: "Home", routeValues: new { errorCode = (int)ErrorCode.SessionControllerShareFileWhenNotCreative });
+                return RedirectToAction(actionName: nameof(HomeController.Error), controllerName: "Home", routeValues: new { errorCode = (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL });
             }
 
             if (!IsPhoneToRdpEnabled())
@@ -457,7 +457,7 @@ namespace WebPortal.Controllers
             {
                 logger.LogError("Failed to display ShareFile view because Web portal theme is {Theme}",
                     viewModel.Layout.WebPortalSettings.Theme);
-                return RedirectToAction(actionName: nameof(HomeController.Error), controllerName: "Home", routeValues: new { errorCode = (int)ErrorCode.SessionControllerShareFileWhenNotCreative });
+                return RedirectToAction(actionName: nameof(HomeController.Error), controllerName: "Home", routeValues: new { errorCode = (int)ErrorCode.ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL });
             }
 
             if (!IsPhoneToRdpEnabled())

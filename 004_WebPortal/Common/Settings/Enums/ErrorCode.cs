@@ -7,7 +7,6 @@ namespace WebPortal.Common.Settings
         ANOTHER_THEME_IS_CURRENTLY_USED_BY_THE_WEB_PORTAL = 1410,
         FAILED_TO_RETRIEVE_DATA_FOR_THE_SELECTED_APPLICATION = 1411,
         YOU_DO_NOT_HAVE_ACCES_TO_THE_WEB_PORTAL = 1412,
-        SessionControllerShareFileWhenNotCreative = 1410,
     }
 }
 
